@@ -6,7 +6,6 @@ using System.Windows.Forms;
 using DRAVEVIO.Robotics.Dcl;
 using DRAVEVIO.Robotics.Tps.Resources;
 using DRAVEVIO.Robotics.Tps.Windows.Forms;
-using DRAVEVIO.Robotics.Tps.Controller;
 
 namespace DRAVEVIO.Robotics.Tps.Controls
 {

@@ -9,12 +9,12 @@ using DRAVEVIO.Robotics.Tps.Windows.Forms;
 using DRAVEVIO.Robotics.Tps.Resources;
 using DRAVEVIO.Robotics.Tps.Controls;
 using DRAVEVIO.Robotics.Dcl;
-using DRAVEVIO.Robotics.Dcl.Controller;
+using static DRAVEVIO.Robotics.Dcl.Controller;
 using DRAVEVIO.Robotics.Dcl.Rapid;
-using DRAVEVIO.Robotics.Dcl.Jogging;
+using static DRAVEVIO.Robotics.Dcl.Jogging;
 using DRAVEVIO.Robotics.WinCore.TPAppFwkRuntime;
 using DRAVEVIO.Robotics.UI;
-using DRAVEVIO.Robotics.Dcl.EventLog;
+using static DRAVEVIO.Robotics.Dcl.EventLog;
 
 namespace DRAVEVIO.Robotics.Tps.Controls {
 	/// <summary>

@@ -2,11 +2,10 @@ using System;
 using System.Reflection;
 using System.Windows.Forms;
 using DRAVEVIO.Robotics.Dcl;
-using DRAVEVIO.Robotics.Dcl.Controller;
+using static DRAVEVIO.Robotics.Dcl.Controller;
 using DRAVEVIO.Robotics.Dcl.IOSystem;
 using DRAVEVIO.Robotics.Dcl.Rapid;
 using DRAVEVIO.Robotics.Tps.Windows.Forms;
-using DRAVEVIO.Robotics.WinCore.TPAppFwk;
 using DRAVEVIO.Robotics.WinCore.TPAppFwk.Base;
 using DRAVEVIO.Robotics.Tps.Resources;
 

@@ -6,10 +6,10 @@ using DRAVEVIO.Robotics.Tps.Windows.Forms;
 using DRAVEVIO.Robotics.Tps.Resources;
 
 using DRAVEVIO.Robotics.Dcl;
-using DRAVEVIO.Robotics.Dcl.Controller;
+using static DRAVEVIO.Robotics.Dcl.Controller;
 using DRAVEVIO.Robotics.Dcl.Rapid;
 using DRAVEVIO.Robotics.Dcl.Motion;
-using DRAVEVIO.Robotics.Dcl.Jogging;
+using static DRAVEVIO.Robotics.Dcl.Jogging;
 
 namespace DRAVEVIO.Robotics.Tps.Controls
 {

@@ -1,17 +1,4 @@
 using DRAVEVIO.Robotics;
-using DRAVEVIO.Robotics.Controllers;
-using DRAVEVIO.Robotics.Controllers.Configuration;
-using DRAVEVIO.Robotics.Controllers.ConfigurationDomain;
-using DRAVEVIO.Robotics.Controllers.FileSystemDomain;
-using DRAVEVIO.Robotics.Controllers.ProcessDomain;
-using DRAVEVIO.Robotics.Controllers.RapidDomain;
-using DRAVEVIO.Robotics.Controllers.SafetyDomain;
-using DRAVEVIO.Robotics.Controllers.Discovery;
-using DRAVEVIO.Robotics.Controllers.EventLogDomain;
-using DRAVEVIO.Robotics.Controllers.IOSystemDomain;
-using DRAVEVIO.Robotics.Controllers.MotionDomain;
-using DRAVEVIO.Robotics.Controllers.UserDomain;
-using DRAVEVIO.Robotics.Math;
 
 
 

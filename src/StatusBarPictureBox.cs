@@ -6,23 +6,16 @@ namespace DRAVEVIO.Robotics.Tps.Controls
     using System.Resources;
     using System.Windows.Forms;
     using DRAVEVIO.Robotics;
-    using DRAVEVIO.Robotics.Controllers.EventLogDomain;
-    using DRAVEVIO.Robotics.Controllers.IOSystemDomain;
     using DRAVEVIO.Robotics.Controllers.MotionDomain;
-    using DRAVEVIO.Robotics.Controllers.RapidDomain;
     using DRAVEVIO.Robotics.Dcl;
-    using DRAVEVIO.Robotics.Dcl.Base;
-    using DRAVEVIO.Robotics.Dcl.Controller;
-    using DRAVEVIO.Robotics.Dcl.EventLog;
+    using static DRAVEVIO.Robotics.Dcl.Controller;
+    using static DRAVEVIO.Robotics.Dcl.EventLog;
     using DRAVEVIO.Robotics.Dcl.IOSystem;
-    using DRAVEVIO.Robotics.Dcl.Jogging;
+    using static DRAVEVIO.Robotics.Dcl.Jogging;
     using DRAVEVIO.Robotics.Dcl.Rapid;
     using DRAVEVIO.Robotics.Dcl.SystemInfo;
     using DRAVEVIO.Robotics.Tps.Resources;
     using DRAVEVIO.Robotics.Tps.Windows.Forms;
-    using TGS.Controls;
-    using TGS.Interfaces;
-    using TGS.Misc;
 
     /// <summary>
     /// Status strip drawn by hand in OnPaint. Pressing it opens the event log form through the

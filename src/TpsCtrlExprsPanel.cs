@@ -7,14 +7,12 @@ using System.IO;
 using System.Text;
 using System.Xml;
 using System.Windows.Forms;
-using DRAVEVIO.Robotics.Helpers;
 using DRAVEVIO.Robotics.Dcl;
 using DRAVEVIO.Robotics.Tps.Windows.Forms;
 using DRAVEVIO.Robotics.Tps.Resources;
-using DRAVEVIO.Robotics.Dcl.Rapid.Tpx;
+using static DRAVEVIO.Robotics.Dcl.Rapid.Tpx;
 using DRAVEVIO.Robotics.Tps.Controls;
 using System.Threading;
-using DRAVEVIO.Robotics.Internal;
 
 namespace DRAVEVIO.Robotics.Tps.Controls
 {

@@ -17,8 +17,7 @@ using DRAVEVIO.Robotics.Dcl;
 using DRAVEVIO.Robotics.Dcl.Rapid;
 using DRAVEVIO.Robotics.Dcl.IOSystem;
 using DRAVEVIO.Robotics.Dcl.Motion;
-using DRAVEVIO.Robotics.Dcl.FileSystem;
-using DRAVEVIO.Robotics.Dcl.EventServer;
+using static DRAVEVIO.Robotics.Dcl.FileSystem;
 using DRAVEVIO.Robotics.Tps.Resources;
 using DRAVEVIO.Robotics.Taf.Base;
 

@@ -342,7 +342,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
             }
             catch (Exception e)
             {
-                ExceptionHandler.HandleException(this, "ReflectorMessage", e);
+                ExceptionHelp.HandleException(this, "ReflectorMessage", e);
             }
         }
 
@@ -937,7 +937,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                 }
                 catch (Exception ex)
                 {
-                    ExceptionHandler.HandleException(this, "OpenUIShow", ex);
+                    ExceptionHelp.HandleException(this, "OpenUIShow", ex);
                 }
                 string initCmd = string.Empty;
                 if (args.GetInitCmd(out initCmd))
@@ -2782,7 +2782,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                 }
                 catch (Exception e)
                 {
-                    ExceptionHandler.HandleException(this, "TaskReadFK_ReflectorMessage", e);
+                    ExceptionHelp.HandleException(this, "TaskReadFK_ReflectorMessage", e);
                 }
             }
             protected override void Dispose(bool disposing)
@@ -3467,7 +3467,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                 }
                 catch (Exception e)
                 {
-                    ExceptionHandler.HandleException(this, "TaskReadList_ReflectorMessage", e);
+                    ExceptionHelp.HandleException(this, "TaskReadList_ReflectorMessage", e);
                 }
             }
             protected override void Dispose(bool disposing)
