@@ -2,6 +2,7 @@
 // published and subscribed by category.
 using System;
 using System.Collections.Generic;
+using System.Threading;
 
 namespace DRAVEVIO.Robotics.WinCore.TPAppFwkRuntime
 {
@@ -46,7 +47,8 @@ namespace DRAVEVIO.Robotics.WinCore.TPAppFwkRuntime
     }
 
     /// <summary>
-    /// Delivers each message, synchronously on the sender's thread, to every handler subscribed to its category.
+    /// Delivers each message synchronously to every handler subscribed to its category, on the thread the handler
+    /// subscribed from (the UI thread) when that thread has a synchronization context.
     /// </summary>
     public static class TafReflector
     {
@@ -89,7 +91,15 @@ namespace DRAVEVIO.Robotics.WinCore.TPAppFwkRuntime
             }
             foreach (Subscription receiver in receivers)
             {
-                PendingDelivery.Run(receiver.Subscriber, message, () => receiver.Handler(message.Originator, message));
+                Action deliver = () => PendingDelivery.Run(receiver.Subscriber, message, () => receiver.Handler(message.Originator, message));
+                if (receiver.Context != null)
+                {
+                    receiver.Context.Send(_ => deliver(), null);
+                }
+                else
+                {
+                    deliver();
+                }
             }
         }
 
@@ -146,8 +156,10 @@ namespace DRAVEVIO.Robotics.WinCore.TPAppFwkRuntime
                 Subscriber = subscriber;
                 Handler = handler;
                 Category = category;
+                Context = SynchronizationContext.Current;
             }
 
+            public SynchronizationContext Context { get; }
             public object Subscriber { get; }
             public TafReflectorEventHandler Handler { get; }
             public string Category { get; }
