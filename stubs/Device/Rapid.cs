@@ -5,9 +5,12 @@ using System.Collections.Generic;
 
 namespace DRAVEVIO.Robotics.Dcl.Rapid
 {
+    /// <summary>Only Normal tasks run RAPID programs the operator starts; Static and SemiStatic run in the background.</summary>
     public enum TaskType
     {
-        Normal
+        Normal,
+        Static,
+        SemiStatic
     }
 
     public enum TaskSelectionState
@@ -63,7 +66,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 
         public TaskType Type
         {
-            get { return TaskType.Normal; }
+            get { return State.Type; }
         }
     }
 

@@ -20,6 +20,7 @@ namespace DRAVEVIO.Robotics.Dcl
         {
             public string Name;
             public bool Motion;
+            public TaskType Type = TaskType.Normal;
             public TaskSelectionState Panel = TaskSelectionState.Activated;
             public ExecutionState State = ExecutionState.Stopped;
             public readonly List<RapidBuildErrorState> BuildErrors = new List<RapidBuildErrorState>();
@@ -92,14 +93,17 @@ namespace DRAVEVIO.Robotics.Dcl
 
             #region Console lines
 
-            /// <summary>task NAME [motion]</summary>
+            /// <summary>task NAME [motion] [Normal|Static|SemiStatic]</summary>
             internal static void TaskCommand(string rest)
             {
                 string[] words = Words(rest);
-                if (words.Length < 1 || words.Length > 2 || (words.Length == 2 && !Same(words[1], "motion")))
+                bool motion = words.Length > 1 && Same(words[1], "motion");
+                int typeIndex = motion ? 2 : 1;
+                if (words.Length < 1 || words.Length > typeIndex + 1)
                 {
-                    throw new FormatException("expected: task NAME [motion]");
+                    throw new FormatException("expected: task NAME [motion] [Normal|Static|SemiStatic]");
                 }
+                TaskType type = words.Length > typeIndex ? ParseName<TaskType>(words[typeIndex]) : TaskType.Normal;
                 lock (Sync)
                 {
                     RapidTaskState task = FindTask(words[0]);
@@ -108,7 +112,8 @@ namespace DRAVEVIO.Robotics.Dcl
                         task = new RapidTaskState { Name = words[0] };
                         RapidTasks.Add(task);
                     }
-                    task.Motion = words.Length == 2;
+                    task.Motion = motion;
+                    task.Type = type;
                 }
             }
 
