@@ -120,6 +120,11 @@ namespace DRAVEVIO.Robotics.Tps.Resources
             {
                 size = new Size(16, 16);
             }
+            else if (name.StartsWith("tpu-robot") || name.StartsWith("tpu-ext"))
+            {
+                // A unit icon fits inside its 15 pixel jog frame; the strip sets them 17 pixels apart.
+                size = new Size(14, 14);
+            }
             if (name.Contains("error"))
             {
                 colour = Color.Red;
