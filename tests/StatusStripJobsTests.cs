@@ -39,12 +39,6 @@ namespace Tests
             return expected.ToArgb() == actual.ToArgb();
         }
 
-        /// <summary>The dialog the site shows in its frame in the window, or null.</summary>
-        private static T Dialog<T>(Pendant p) where T : Control
-        {
-            return p.Window.Controls.Cast<Control>().SelectMany(frame => frame.Controls.Cast<Control>()).OfType<T>().LastOrDefault();
-        }
-
         /// <summary>Taps the acknowledge item of the event message the event view shows.</summary>
         private static void AcknowledgeError(Pendant p)
         {
@@ -268,7 +262,7 @@ namespace Tests
             Pendant.Run(p =>
             {
                 p.Do("safety Service", "mode AutoChange");
-                Assert.NotNull(Dialog<TpsCtrlOpModeChange>(p));
+                Assert.NotNull(p.Dialog<TpsCtrlOpModeChange>());
                 Assert.Equal(StatusBarStates.StatusInfo, p.Strip.StatusBarState);
                 p.Do("mode Auto");
                 Assert.Equal(StatusBarStates.ServiceModeInfo, p.Strip.StatusBarState);
