@@ -185,9 +185,21 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
         }
     }
 
-    /// <summary>A text box of the pendant dialogs.</summary>
+    /// <summary>
+    /// A text box of the pendant dialogs. Mono wraps a multi-line box that is created inside a shown window at a
+    /// stale, narrow width; the box wraps again once its handle exists.
+    /// </summary>
     public class TextBox : System.Windows.Forms.TextBox
     {
+        protected override void OnHandleCreated(EventArgs e)
+        {
+            base.OnHandleCreated(e);
+            if (Multiline && WordWrap)
+            {
+                WordWrap = false;
+                WordWrap = true;
+            }
+        }
     }
 
     /// <summary>A push button of the pendant panels.</summary>
