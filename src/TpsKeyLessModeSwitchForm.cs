@@ -15,7 +15,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 		private Controller _dclController;
 
 		internal TpsKeyLessModeSwitchForm(Controller dclController, TpsQuickFormModes mode, TpsQuickBarInfo barInfo)
-			: base(mode, barInfo)
+			: base(mode, barInfo, 250)
 		{
 			_dclController = dclController;
 			Name = "KeyLessModeSwitch";
@@ -30,7 +30,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 			System.Windows.Forms.Button button = new System.Windows.Forms.Button();
 			button.Text = text;
 			button.Font = TpsFont.Font12;
-			button.Bounds = new Rectangle((Width - 300) / 2, 40 + row * 80, 300, 60);
+			button.Bounds = new Rectangle(20, 40 + row * 80, Width - 40, 60);
 			button.Tag = opMode;
 			button.Click += new EventHandler(OnModeClick);
 			Controls.Add(button);

@@ -6,7 +6,8 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 {
 	/// <summary>
 	/// Base of the quick-set panels that slide in over a view. The bar info gives where the panel
-	/// stands: it is right-aligned in a 640 pixel wide view.
+	/// stands: it hangs at the left of the quick-set bar, whose left edge is BarLeft, so what lies
+	/// further left in the view stays free to use.
 	/// </summary>
 	internal class TpsQuickSetBase : TpsControl
 	{
@@ -18,14 +19,14 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 		internal class TpsQuickBarInfo
 		{
 			public readonly int ArrowY;
-			public readonly int Width;
+			public readonly int BarLeft;
 			public readonly int Top;
 			public readonly int Height;
 
-			public TpsQuickBarInfo(int arrowY, int width, int top, int height)
+			public TpsQuickBarInfo(int arrowY, int barLeft, int top, int height)
 			{
 				ArrowY = arrowY;
-				Width = width;
+				BarLeft = barLeft;
 				Top = top;
 				Height = height;
 			}
@@ -33,10 +34,10 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 
 		protected readonly TpsQuickFormModes _mode;
 
-		internal TpsQuickSetBase(TpsQuickFormModes mode, TpsQuickBarInfo barInfo)
+		internal TpsQuickSetBase(TpsQuickFormModes mode, TpsQuickBarInfo barInfo, int width)
 		{
 			_mode = mode;
-			this.Bounds = new Rectangle(640 - barInfo.Width, barInfo.Top, barInfo.Width, barInfo.Height);
+			this.Bounds = new Rectangle(barInfo.BarLeft - width, barInfo.Top, width, barInfo.Height);
 			this.BackColor = Color.WhiteSmoke;
 		}
 	}
