@@ -5,8 +5,10 @@ using System.Drawing;
 using System.IO;
 using System.Windows.Forms;
 using DRAVEVIO.Robotics.Dcl;
+using DRAVEVIO.Robotics.Taf;
 using DRAVEVIO.Robotics.Tps.Controls;
 using DRAVEVIO.Robotics.WinCore.TPAppFwk.Base;
+using DRAVEVIO.Robotics.WinCore.TPAppFwkRuntime;
 
 namespace Example
 {
@@ -38,6 +40,16 @@ namespace Example
                         window.BeginInvoke(new MethodInvoker(() => TpsCtrlStatusBar.OpenView(type)));
                     }
                 };
+                // The framework's user authorization: a log-on asked for through the reflector logs that user on.
+                TafReflector.SubscribeCategory(site, (sender, message) =>
+                {
+                    LogonInfo logon = message.Data as LogonInfo;
+                    if (message.Message == "Logon" && logon != null)
+                    {
+                        Console.WriteLine("framework: UAS Logon " + logon.User);
+                        VirtualController.Execute("user " + logon.User);
+                    }
+                }, "UAS");
                 VirtualController.StartConsole(Console.In);
             };
             Application.Run(window);
