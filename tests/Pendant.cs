@@ -91,10 +91,10 @@ namespace Tests
             get { return Bar.Controls.OfType<StatusBarPictureBox>().Single(); }
         }
 
-        /// <summary>The dialog the site holds in the window, or null.</summary>
+        /// <summary>The dialog the site holds in the window (in the frame it puts a dialog in), or null.</summary>
         public T Dialog<T>() where T : Control
         {
-            return Window.Controls.OfType<T>().LastOrDefault();
+            return Window.Controls.Cast<Control>().SelectMany(c => c.Controls.Cast<Control>().Concat(new[] { c })).OfType<T>().LastOrDefault();
         }
 
         public static T Field<T>(object owner, string name)
