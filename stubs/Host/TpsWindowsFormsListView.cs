@@ -168,7 +168,7 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
         /// <summary>Raised when the user taps an enabled row (not when SelectedIndex is set).</summary>
         public event EventHandler ItemActivate;
 
-        /// <summary>Raised when the range of visible rows changes.</summary>
+        /// <summary>Raised when the range of visible rows changes to another non-empty one.</summary>
         public event EventHandler ScopeChange;
 
         public ListViewItemCollection Items
@@ -337,7 +337,8 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
             {
                 _scopeTop = _top;
                 _scopeCount = count;
-                if (ScopeChange != null)
+                // An emptied list has no visible range (and no TopItem) to tell about.
+                if (count > 0 && ScopeChange != null)
                 {
                     ScopeChange(this, EventArgs.Empty);
                 }
