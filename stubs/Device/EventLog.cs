@@ -46,10 +46,13 @@ namespace DRAVEVIO.Robotics.Dcl
             }
         }
 
-        /// <summary>The domain this view reads, clears and is told about (ALL = every domain).</summary>
+        /// <summary>The domain this view reads and clears (ALL = every domain).</summary>
         public DomainType Domain { get; set; }
 
-        /// <summary>Raised with e = the new EventMessage when a message of this view's domain is logged.</summary>
+        /// <summary>
+        /// Raised with e = the new EventMessage when a message of any domain is logged: Domain only chooses what
+        /// GetEvents reads and Clear clears (the event view filters new messages by its domain itself).
+        /// </summary>
         public event EventHandler NewMsg;
 
         /// <summary>Starts the log system; the virtual controller's texts are not translated, so there is nothing to do.</summary>
@@ -156,13 +159,7 @@ namespace DRAVEVIO.Robotics.Dcl
 
         internal static void RaiseNewMsg(EventMessage message)
         {
-            VC.Broadcast(Views, view =>
-            {
-                if (view.Shows(message))
-                {
-                    VC.Raise(view.NewMsg, view, message);
-                }
-            });
+            VC.Broadcast(Views, view => VC.Raise(view.NewMsg, view, message));
         }
     }
 
