@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Reflection;
 using DRAVEVIO.Robotics.Controllers.MotionDomain;
+using DRAVEVIO.Robotics.Tps.Settings;
 using DRAVEVIO.Robotics.UI;
 using DRAVEVIO.Robotics.WinCore.TPAppFwkRuntime;
 using ExecutionCycle = DRAVEVIO.Robotics.Dcl.Rapid.ExecutionCycle;
@@ -365,6 +366,14 @@ namespace DRAVEVIO.Robotics.Dcl
             {
                 string[] words = Words(rest, 2, 2);
                 TafReflector.SendTafReflectorMessage(new TafReflectionMessage(words[0], words[1]));
+            };
+            // The pendant's stored setting, as its settings application writes it (not the controller's state).
+            Commands["setting"] = rest =>
+            {
+                string[] words = Words(rest, 3, 3);
+                TpsFPSystemSettings settings = new TpsFPSystemSettings(string.Empty);
+                settings.SetProperty(words[0], words[1], words[2]);
+                settings.StoreSettings();
             };
             Commands["expr"] = rest =>
             {

@@ -21,6 +21,12 @@ namespace DRAVEVIO.Robotics.Tps.Settings
     {
         private const string DefaultFileName = "tps-settings.txt";
 
+        /// <summary>The system settings the framework always has, with the values they have until a file sets them.</summary>
+        private static readonly Dictionary<string, string> SystemDefaults = new Dictionary<string, string>
+        {
+            { "UASViewLevel|level", UASViewLevelTypes.Normal.ToString() },
+        };
+
         private readonly string _path;
         private readonly Dictionary<string, string> _properties = new Dictionary<string, string>();
         private DateTime _readStamp;
@@ -31,14 +37,18 @@ namespace DRAVEVIO.Robotics.Tps.Settings
             ReadIfChanged();
         }
 
-        /// <summary>The value, or null when the property is not set.</summary>
+        /// <summary>The value, the default of a system setting that is not set, or null when the property is not set.</summary>
         public string GetProperty(string section, string key)
         {
             lock (_properties)
             {
                 ReadIfChanged();
                 string value;
-                return _properties.TryGetValue(section + "|" + key, out value) ? value : null;
+                if (_properties.TryGetValue(section + "|" + key, out value))
+                {
+                    return value;
+                }
+                return SystemDefaults.TryGetValue(section + "|" + key, out value) ? value : null;
             }
         }
 
