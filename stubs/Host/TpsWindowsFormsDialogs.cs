@@ -35,9 +35,13 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
         public static void Show(Control owner, MessageBoxEventHandler callback, string text, string caption, MessageBoxIcon icon, MessageBoxButtons buttons)
         {
             Control host = owner == null ? null : (owner.TopLevelControl ?? owner);
-            if (host == null && Application.OpenForms.Count > 0)
+            // Without an owner the box goes on top of the pendant's screen: into the window shown last.
+            for (int i = Application.OpenForms.Count - 1; host == null && i >= 0; i--)
             {
-                host = Application.OpenForms[0];
+                if (Application.OpenForms[i].Visible)
+                {
+                    host = Application.OpenForms[i];
+                }
             }
             if (host == null)
             {
