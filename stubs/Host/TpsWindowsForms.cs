@@ -129,6 +129,11 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
         {
             if (disposing && _form != null && !_form.IsDisposed)
             {
+                // The form goes with the launcher: a shown form is hidden (and told so) before it is disposed.
+                if (_form.Visible)
+                {
+                    HideForm();
+                }
                 _form.Dispose();
             }
             _form = null;
