@@ -90,12 +90,7 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
             int x = width - 2 - results.Length * 108;
             foreach (DialogResult result in results)
             {
-                System.Windows.Forms.Button button = new System.Windows.Forms.Button();
-                button.Name = result.ToString();
-                button.Text = result.ToString();
-                button.Font = TpsFont.Font10b;
-                button.Bounds = new Rectangle(x, height - 52, 100, 40);
-                button.Click += delegate
+                System.Windows.Forms.Button button = CloseButton(result, new Rectangle(x, height - 52, 100, 40), pressed =>
                 {
                     if (panel.Parent != null)
                     {
@@ -103,15 +98,27 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
                     }
                     if (callback != null)
                     {
-                        callback(panel, new MessageBoxEventArgs(result));
+                        callback(panel, new MessageBoxEventArgs(pressed));
                     }
-                };
+                });
+                button.Font = TpsFont.Font10b;
                 panel.Controls.Add(button);
                 x += 108;
             }
 
             host.Controls.Add(panel);
             panel.BringToFront();
+        }
+
+        /// <summary>A button named and labelled after its result that closes its box, pad or dialog with it.</summary>
+        internal static System.Windows.Forms.Button CloseButton(DialogResult result, Rectangle bounds, Action<DialogResult> close)
+        {
+            System.Windows.Forms.Button button = new System.Windows.Forms.Button();
+            button.Name = result.ToString();
+            button.Text = result.ToString();
+            button.Bounds = bounds;
+            button.Click += delegate { close(result); };
+            return button;
         }
 
         private static DialogResult[] ResultsOf(MessageBoxButtons buttons)
@@ -178,16 +185,8 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
             _nameBox.Name = "FileName";
             _nameBox.Bounds = new Rectangle(10, 44, 458, 30);
             _nameBox.Font = TpsFont.Font12;
-            System.Windows.Forms.Button ok = new System.Windows.Forms.Button();
-            ok.Name = "OK";
-            ok.Text = "OK";
-            ok.Bounds = new Rectangle(260, 124, 100, 40);
-            ok.Click += delegate { Close(DialogResult.OK); };
-            System.Windows.Forms.Button cancel = new System.Windows.Forms.Button();
-            cancel.Name = "Cancel";
-            cancel.Text = "Cancel";
-            cancel.Bounds = new Rectangle(368, 124, 100, 40);
-            cancel.Click += delegate { Close(DialogResult.Cancel); };
+            System.Windows.Forms.Button ok = GTPUMessageBox.CloseButton(DialogResult.OK, new Rectangle(260, 124, 100, 40), Close);
+            System.Windows.Forms.Button cancel = GTPUMessageBox.CloseButton(DialogResult.Cancel, new Rectangle(368, 124, 100, 40), Close);
             Controls.Add(_directoryLabel);
             Controls.Add(_nameBox);
             Controls.Add(ok);
@@ -343,16 +342,8 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
             _textBox.Name = "AlphaPadText";
             _textBox.Bounds = new Rectangle(10, 10, 620, 30);
             _textBox.Font = TpsFont.Font12;
-            System.Windows.Forms.Button ok = new System.Windows.Forms.Button();
-            ok.Name = "OK";
-            ok.Text = "OK";
-            ok.Bounds = new Rectangle(420, 290, 100, 40);
-            ok.Click += delegate { Close(DialogResult.OK); };
-            System.Windows.Forms.Button cancel = new System.Windows.Forms.Button();
-            cancel.Name = "Cancel";
-            cancel.Text = "Cancel";
-            cancel.Bounds = new Rectangle(530, 290, 100, 40);
-            cancel.Click += delegate { Close(DialogResult.Cancel); };
+            System.Windows.Forms.Button ok = GTPUMessageBox.CloseButton(DialogResult.OK, new Rectangle(420, 290, 100, 40), Close);
+            System.Windows.Forms.Button cancel = GTPUMessageBox.CloseButton(DialogResult.Cancel, new Rectangle(530, 290, 100, 40), Close);
             panel.Controls.Add(_textBox);
             panel.Controls.Add(ok);
             panel.Controls.Add(cancel);
