@@ -362,10 +362,10 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                                     this._dictLatestElementsValue.Add(this._expLineStart, item);
                                     string[] texts = operands1.Split('=');
                                     this._preText = texts[0];
-                                    // A comparison against true/false takes one row in the master
-                                    // store and any other comparison takes two. Advancing
-                                    // _expLineStart by 1 or 2 keeps it aligned with the keys
-                                    // DisplayExpression handed out. texts[1] throws if the text
+                                    // Every comparison takes one row in the master store; an "and"
+                                    // separator takes none and an or/xor separator is stepped over
+                                    // above. Advancing _expLineStart by 1 keeps it aligned with the
+                                    // keys DisplayExpression handed out. texts[1] throws if the text
                                     // has no '='.
                                     if (texts[1].Trim() == "true" || texts[1].Trim() == "false")
                                     {
@@ -373,7 +373,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                                     }
                                     else
                                     {
-                                        _expLineStart += 2;
+                                        _expLineStart++;
                                     }
 
                                 }
