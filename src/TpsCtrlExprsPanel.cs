@@ -846,11 +846,11 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                 // activation.
                 if (isOperator || !_eventsReg)
                 {
-                    this._tpsTreeList.Items[this._tpsTreeList.Items.Count - 1].Enabled = false;
+                    item.Enabled = false;
                 }
                 else
                 {
-                    this._tpsTreeList.Items[this._tpsTreeList.Items.Count - 1].Enabled = true;
+                    item.Enabled = true;
                 }
 
                 item.IsNewImage = true;
