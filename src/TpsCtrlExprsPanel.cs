@@ -1199,7 +1199,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                 // focus loss clears _isTimerStart.
                 if (_isTimerStart)
                 {
-                    this.ChangeTimer(0);
+                    this.ActivateTimer();
                 }
             }
         }
@@ -1338,9 +1338,9 @@ namespace DRAVEVIO.Robotics.Tps.Controls
             if (_timer != null)
             {
                 // The period is always Timeout.Infinite, so every start is a one-shot. Polling
-                // only goes on because UpdateUIElements re-arms the timer with 0 in its finally
-                // block while _isTimerStart is set, and after a click Treelist_Click re-arms it
-                // the same way.
+                // only goes on because UpdateUIElements re-arms the timer with the poll time in
+                // its finally block while _isTimerStart is set; a click re-arms it with 0 for an
+                // immediate refresh.
                 _timer.Change(timeout, Timeout.Infinite);
             }
         }
