@@ -120,6 +120,12 @@ namespace DRAVEVIO.Robotics.Tps.Resources
             {
                 size = new Size(16, 16);
             }
+            else if (name == "tpu-expand.png" || name == "tpu-collapse.png")
+            {
+                // The tree list's plus/minus sign, drawn in front of a row's text.
+                size = new Size(12, 12);
+                colour = name == "tpu-expand.png" ? Color.SeaGreen : Color.DarkOrange;
+            }
             if (name.Contains("error"))
             {
                 colour = Color.Red;
