@@ -365,16 +365,8 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                                     // Every comparison takes one row in the master store; an "and"
                                     // separator takes none and an or/xor separator is stepped over
                                     // above. Advancing _expLineStart by 1 keeps it aligned with the
-                                    // keys DisplayExpression handed out. texts[1] throws if the text
-                                    // has no '='.
-                                    if (texts[1].Trim() == "true" || texts[1].Trim() == "false")
-                                    {
-                                        _expLineStart++;
-                                    }
-                                    else
-                                    {
-                                        _expLineStart++;
-                                    }
+                                    // keys DisplayExpression handed out.
+                                    _expLineStart++;
 
                                 }
                             }
