@@ -50,10 +50,10 @@ namespace Tests
             List(panel).Tap(Array.IndexOf(Rows(panel), row));
         }
 
-        private static string Flag1Or(string di1Value, string di2Value)
+        private static string Flag1Or(string di1Value, string ai1Value)
         {
             return Flag1 + "<expr op=\"or\" val=\"0\"><expr op=\"eq\" val=\"" + di1Value + "\"><di>di1</di><num>1</num></expr>" +
-                "<expr op=\"eq\" val=\"" + di2Value + "\"><di>di2</di><num>1</num></expr></expr>";
+                "<expr op=\"gt\" val=\"" + ai1Value + "\"><ai>ai1</ai><num>2.5</num></expr></expr>";
         }
 
         [Fact]
@@ -139,13 +139,13 @@ namespace Tests
                 Assert.Equal(0, List(panel).Items[0].ImageIndex);
 
                 Tap(panel, "flag1 = TRUE");
-                Assert.Equal(new[] { "flag1 = TRUE", "di1 = 1", "---OR----------------------------------", "di2 = 1" }, Rows(panel));
+                Assert.Equal(new[] { "flag1 = TRUE", "di1 = 1", "---OR----------------------------------", "ai1 > 2.5" }, Rows(panel));
                 Assert.Equal(1, List(panel).Items[0].ImageIndex);
 
                 // While expanded the panel polls the definition: a met part goes, and comes back when unmet.
                 p.Do(Flag1Or("1", "0"));
                 Assert.True(Pendant.Pump(() => !Rows(panel).Contains("di1 = 1")), string.Join("|", Rows(panel)));
-                Assert.Equal(new[] { "flag1 = TRUE", "---OR----------------------------------", "di2 = 1" }, Rows(panel));
+                Assert.Equal(new[] { "flag1 = TRUE", "---OR----------------------------------", "ai1 > 2.5" }, Rows(panel));
                 p.Do(Flag1Or("0", "0"));
                 Assert.True(Pendant.Pump(() => Rows(panel).Contains("di1 = 1")), string.Join("|", Rows(panel)));
 
