@@ -362,19 +362,11 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                                     this._dictLatestElementsValue.Add(this._expLineStart, item);
                                     string[] texts = operands1.Split('=');
                                     this._preText = texts[0];
-                                    // A comparison against true/false takes one row in the master
-                                    // store and any other comparison takes two. Advancing
-                                    // _expLineStart by 1 or 2 keeps it aligned with the keys
-                                    // DisplayExpression handed out. texts[1] throws if the text
-                                    // has no '='.
-                                    if (texts[1].Trim() == "true" || texts[1].Trim() == "false")
-                                    {
-                                        _expLineStart++;
-                                    }
-                                    else
-                                    {
-                                        _expLineStart += 2;
-                                    }
+                                    // Every comparison takes one row in the master store; an "and"
+                                    // separator takes none and an or/xor separator is stepped over
+                                    // above. Advancing _expLineStart by 1 keeps it aligned with the
+                                    // keys DisplayExpression handed out.
+                                    _expLineStart++;
 
                                 }
                             }
@@ -846,11 +838,11 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                 // activation.
                 if (isOperator || !_eventsReg)
                 {
-                    this._tpsTreeList.Items[this._tpsTreeList.Items.Count - 1].Enabled = false;
+                    item.Enabled = false;
                 }
                 else
                 {
-                    this._tpsTreeList.Items[this._tpsTreeList.Items.Count - 1].Enabled = true;
+                    item.Enabled = true;
                 }
 
                 item.IsNewImage = true;
@@ -1199,7 +1191,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                 // focus loss clears _isTimerStart.
                 if (_isTimerStart)
                 {
-                    this.ChangeTimer(0);
+                    this.ActivateTimer();
                 }
             }
         }
@@ -1338,9 +1330,9 @@ namespace DRAVEVIO.Robotics.Tps.Controls
             if (_timer != null)
             {
                 // The period is always Timeout.Infinite, so every start is a one-shot. Polling
-                // only goes on because UpdateUIElements re-arms the timer with 0 in its finally
-                // block while _isTimerStart is set, and after a click Treelist_Click re-arms it
-                // the same way.
+                // only goes on because UpdateUIElements re-arms the timer with the poll time in
+                // its finally block while _isTimerStart is set; a click re-arms it with 0 for an
+                // immediate refresh.
                 _timer.Change(timeout, Timeout.Infinite);
             }
         }

@@ -125,6 +125,12 @@ namespace DRAVEVIO.Robotics.Tps.Resources
                 // A unit icon fits inside its 15 pixel jog frame; the strip sets them 17 pixels apart.
                 size = new Size(14, 14);
             }
+            else if (name == "tpu-expand.png" || name == "tpu-collapse.png")
+            {
+                // The tree list's plus/minus sign, drawn in front of a row's text.
+                size = new Size(12, 12);
+                colour = name == "tpu-expand.png" ? Color.SeaGreen : Color.DarkOrange;
+            }
             if (name.Contains("error"))
             {
                 colour = Color.Red;
