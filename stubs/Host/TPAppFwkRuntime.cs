@@ -111,41 +111,22 @@ namespace DRAVEVIO.Robotics.WinCore.TPAppFwkRuntime
         /// <summary>The framework's "refresh the status bar" event.</summary>
         public static class UpdateStatusBar
         {
-            private static readonly List<KeyValuePair<object, EventHandler>> _handlers = new List<KeyValuePair<object, EventHandler>>();
+            private static readonly OwnerHandlerList _handlers = new OwnerHandlerList();
 
             public static void Add(object owner, EventHandler handler)
             {
-                lock (_sync)
-                {
-                    _handlers.Add(new KeyValuePair<object, EventHandler>(owner, handler));
-                }
+                _handlers.Add(owner, handler);
             }
 
             public static void Remove(object owner, EventHandler handler)
             {
-                lock (_sync)
-                {
-                    int index = _handlers.FindLastIndex(entry => entry.Value == handler);
-                    if (index >= 0)
-                    {
-                        _handlers.RemoveAt(index);
-                    }
-                }
+                _handlers.Remove(handler);
             }
 
             /// <summary>Raises the event on the calling thread (what the framework does when the bar must be redrawn).</summary>
             public static void Raise()
             {
-                List<KeyValuePair<object, EventHandler>> handlers;
-                lock (_sync)
-                {
-                    handlers = new List<KeyValuePair<object, EventHandler>>(_handlers);
-                }
-                foreach (KeyValuePair<object, EventHandler> entry in handlers)
-                {
-                    EventArgs args = EventArgs.Empty;
-                    PendingDelivery.Run(entry.Key, args, () => entry.Value(null, args));
-                }
+                _handlers.Raise(EventArgs.Empty);
             }
         }
 
@@ -163,6 +144,46 @@ namespace DRAVEVIO.Robotics.WinCore.TPAppFwkRuntime
             public object Subscriber { get; }
             public TafReflectorEventHandler Handler { get; }
             public string Category { get; }
+        }
+    }
+
+    /// <summary>Event handlers registered with their owner, raised on the calling thread with (null, args).</summary>
+    internal sealed class OwnerHandlerList
+    {
+        private readonly List<KeyValuePair<object, EventHandler>> _handlers = new List<KeyValuePair<object, EventHandler>>();
+
+        public void Add(object owner, EventHandler handler)
+        {
+            lock (_handlers)
+            {
+                _handlers.Add(new KeyValuePair<object, EventHandler>(owner, handler));
+            }
+        }
+
+        /// <summary>Removes the last registration of an equal delegate.</summary>
+        public void Remove(EventHandler handler)
+        {
+            lock (_handlers)
+            {
+                int index = _handlers.FindLastIndex(entry => entry.Value == handler);
+                if (index >= 0)
+                {
+                    _handlers.RemoveAt(index);
+                }
+            }
+        }
+
+        public void Raise(EventArgs args)
+        {
+            List<KeyValuePair<object, EventHandler>> handlers;
+            lock (_handlers)
+            {
+                handlers = new List<KeyValuePair<object, EventHandler>>(_handlers);
+            }
+            foreach (KeyValuePair<object, EventHandler> entry in handlers)
+            {
+                PendingDelivery.Run(entry.Key, args, () => entry.Value(null, args));
+            }
         }
     }
 

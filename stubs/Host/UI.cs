@@ -10,7 +10,7 @@ namespace DRAVEVIO.Robotics.UI
     {
         private static readonly object _sync = new object();
         private static readonly List<FPLogMsg> _messages = new List<FPLogMsg>();
-        private static readonly List<KeyValuePair<object, EventHandler>> _handlers = new List<KeyValuePair<object, EventHandler>>();
+        private static readonly OwnerHandlerList _handlers = new OwnerHandlerList();
 
         public static int Count
         {
@@ -37,37 +37,21 @@ namespace DRAVEVIO.Robotics.UI
             FPLogMsg message = new FPLogMsg();
             message.Title = title;
             message.DescriptionInfo = description;
-            List<KeyValuePair<object, EventHandler>> handlers;
             lock (_sync)
             {
                 _messages.Add(message);
-                handlers = new List<KeyValuePair<object, EventHandler>>(_handlers);
             }
-            foreach (KeyValuePair<object, EventHandler> entry in handlers)
-            {
-                PendingDelivery.Run(entry.Key, message, () => entry.Value(null, new FPLogEventArgs()));
-            }
+            _handlers.Raise(new FPLogEventArgs());
         }
 
         public static void AddChangeEventEventHandler(object owner, EventHandler handler)
         {
-            lock (_sync)
-            {
-                _handlers.Add(new KeyValuePair<object, EventHandler>(owner, handler));
-            }
+            _handlers.Add(owner, handler);
         }
 
-        /// <summary>Removes the last registration of an equal delegate.</summary>
         public static void RemoveChangeEventEventHandler(object owner, EventHandler handler)
         {
-            lock (_sync)
-            {
-                int index = _handlers.FindLastIndex(entry => entry.Value == handler);
-                if (index >= 0)
-                {
-                    _handlers.RemoveAt(index);
-                }
-            }
+            _handlers.Remove(handler);
         }
     }
 
