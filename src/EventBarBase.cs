@@ -440,7 +440,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls {
 						if(composedFPLogMessage == null)
 							composedFPLogMessage = (EventMessage)e;
 						// Only Error pops up; ConfirmYes and ConfirmNo just refresh the log, and
-						// every other type falls through without being shown or logged.
+						// every other type is stored in the log for its next refresh.
 						switch (composedFPLogMessage.Type) {
 							case EventType.Error:
 								// Show the message panel.
@@ -456,6 +456,9 @@ namespace DRAVEVIO.Robotics.Tps.Controls {
 							case EventType.ConfirmNo:
 							case EventType.ConfirmYes:
 								_tpsCtrlEventLog.EventLog_NewEventRefresh(e);
+								break;
+							default:
+								_tpsCtrlEventLog.EventLog_NewEvent(composedFPLogMessage);
 								break;
 						}
 					} else {

@@ -957,6 +957,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 				try 
 				{
 					_dclController.AcknowledgeManualFullSpeedChange();
+					OnRefreshData(StatusRefreshArgs.Welcome);
 				}
 				catch(GeneralException appEx)
 				{

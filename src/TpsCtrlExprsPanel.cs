@@ -1338,16 +1338,15 @@ namespace DRAVEVIO.Robotics.Tps.Controls
         }
 
         /// <summary>
-        /// Static, so every panel instance shares this flag. One panel losing focus stops the
-        /// re-arming that every other panel's refresh depends on.
+        /// Set while this panel polls; its losing focus stops the re-arming that its refresh
+        /// depends on.
         /// </summary>
-        private static bool _isTimerStart = true;
+        private bool _isTimerStart = true;
         /// <summary>
-        /// Static, so the set of expanded rows outlives a single panel and is shared by all
-        /// instances. InitializeText clears it whenever a new argument set is shown. Keys are item
-        /// tags.
+        /// This panel's expanded rows. InitializeText clears it whenever a new argument set is
+        /// shown. Keys are item tags.
         /// </summary>
-        private static Dictionary<int, TpsCtrlInfoTreeListViewItem> _listOfExpandItems = new Dictionary<int, TpsCtrlInfoTreeListViewItem>();
+        private Dictionary<int, TpsCtrlInfoTreeListViewItem> _listOfExpandItems = new Dictionary<int, TpsCtrlInfoTreeListViewItem>();
         /// <summary>
         /// The master store of every row this panel produced, keyed by _dictionaryKey, which starts
         /// at 1 and rises by one with no gaps. The tree list receives the same dictionary instance,

@@ -96,6 +96,10 @@ namespace Tests
                 Click(dialog, "_btn_OK");
                 Assert.Equal(new[] { "AcknowledgeManualFullSpeedChange" }, Since(mark));
                 Assert.Equal("Manual full speed", p.Strip.OperationalMode);
+                // The strip is back in Welcome: an error pops up its message.
+                p.Do("event 1 Error 10100 Brake fault | The brake failed.");
+                Assert.Equal("10100 Brake fault", p.Strip.MessageText);
+                Assert.True(Pendant.Field<Control>(p.Bar._eventBarBase, "_tpsCtrlEventMessage").Visible);
 
                 p.Do("mode ManualFullSpeedChange");
                 mark = Mark();

@@ -148,6 +148,13 @@ namespace Tests
                 Assert.Equal(new[] { "50100 Path point skipped" }, v.Rows);
                 Assert.False(v.Item("_miRefresh").Enabled);
 
+                // A warning with nothing pending is kept for the next refresh.
+                p.Do("event 5 Warning 50200 Speed reduced | The speed was reduced.");
+                Assert.True(v.Item("_miRefresh").Enabled);
+                v.Item("_miRefresh").PerformClick();
+                Assert.Equal(new[] { "50200 Speed reduced", "50100 Path point skipped" }, v.Rows);
+                Assert.False(v.Item("_miRefresh").Enabled);
+
                 // An error of another domain pops up too; Show Log returns to the log, which only keeps its own domain's.
                 p.Do("event 1 Error 10100 Brake fault | The brake failed.");
                 Assert.True(v.Msg.Visible);
@@ -157,7 +164,7 @@ namespace Tests
                 p.Do("event 5 Error 50300 Collision | The robot hit something.");
                 Assert.True(v.Item("_miRefresh").Enabled);
                 v.Item("_miRefresh").PerformClick();
-                Assert.Equal(new[] { "50300 Collision", "50100 Path point skipped" }, v.Rows);
+                Assert.Equal(new[] { "50300 Collision", "50200 Speed reduced", "50100 Path point skipped" }, v.Rows);
                 Assert.False(v.Item("_miRefresh").Enabled);
 
                 // The SYSTEM domain is read through its own log and leaves Refresh on.

@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
@@ -173,6 +174,45 @@ namespace Tests
                 p.Do(string.Format(and, "1"));
                 Assert.True(Pendant.Pump(() => !Rows(panel).Contains("di2 = 1")), string.Join("|", Rows(panel)));
                 Assert.Equal(new[] { "flag1 = TRUE", "di1 = 1" }, Rows(panel));
+            }, StatusStripTests.Cell);
+        }
+
+        [Fact]
+        public void PanelsOfTwoTasksKeepTheirOwnExpandedRowsAndFollowTheirDefinitions()
+        {
+            string cellSafe = Flag1.Replace("flag1", "cbCellSafe") + "<expr op=\"or\" val=\"0\"><expr op=\"eq\" val=\"{0}\"><di>diDoorLeft</di><num>1</num></expr>" +
+                "<expr op=\"ge\" val=\"0\"><ai>aiLightCurtain</ai><num>3</num></expr></expr>";
+            string lamp = "expr RAPID/<IO_CROSS>/EXPR/doLamp <expr op=\"and\" val=\"0\"><expr op=\"eq\" val=\"0\"><di>diReady</di><num>1</num></expr>" +
+                "<expr op=\"eq\" val=\"{0}\"><di>diNoFault</di><num>1</num></expr></expr>";
+            Pendant.Run(p =>
+            {
+                TextWriter error = Console.Error;
+                StringWriter errors = new StringWriter();
+                Console.SetError(errors);
+                try
+                {
+                    p.Do(string.Format(cellSafe, "0"), string.Format(lamp, "0"),
+                        "tp T_ROB1 WaitUntil <expr op=\"eq\" val=\"0\"><bool cb=\"1\">cbCellSafe</bool><bool>TRUE</bool></expr>",
+                        "tp T_PLC WaitUntil <expr op=\"eq\" val=\"0\"><do>doLamp</do><num>1</num></expr>");
+                    TpsCtrlExprsPanel rob = Panel(p, "T_ROB1"), plc = Panel(p, "T_PLC");
+                    // The operator picks each task's question and expands its linked row.
+                    foreach (string task in new[] { "T_PLC", "T_ROB1" })
+                    {
+                        Button(p, task).GetType().GetMethod("PerformMouseDown").Invoke(Button(p, task), null);
+                        Tap(Panel(p, task), task == "T_PLC" ? "doLamp = 1" : "cbCellSafe = TRUE");
+                    }
+                    Assert.Equal(new[] { "doLamp = 1", "diReady = 1", "diNoFault = 1" }, Rows(plc));
+                    Assert.Equal(new[] { "cbCellSafe = TRUE", "diDoorLeft = 1", "---OR----------------------------------", "aiLightCurtain >= 3" }, Rows(rob));
+
+                    p.Do(string.Format(cellSafe, "1"), string.Format(lamp, "1"));
+                    Assert.True(Pendant.Pump(() => !Rows(rob).Contains("diDoorLeft = 1") && !Rows(plc).Contains("diNoFault = 1")),
+                        string.Join("|", Rows(rob)) + " / " + string.Join("|", Rows(plc)));
+                }
+                finally
+                {
+                    Console.SetError(error);
+                }
+                Assert.Equal(string.Empty, errors.ToString());
             }, StatusStripTests.Cell);
         }
 
