@@ -86,6 +86,23 @@ namespace Tests
             return until();
         }
 
+        /// <summary>Runs the action and returns what it wrote to standard error.</summary>
+        public static string Errors(Action action)
+        {
+            System.IO.TextWriter error = Console.Error;
+            System.IO.StringWriter errors = new System.IO.StringWriter();
+            Console.SetError(errors);
+            try
+            {
+                action();
+            }
+            finally
+            {
+                Console.SetError(error);
+            }
+            return errors.ToString();
+        }
+
         public StatusBarPictureBox Strip
         {
             get { return Bar.Controls.OfType<StatusBarPictureBox>().Single(); }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Drawing;
-using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using DRAVEVIO.Robotics.Dcl;
@@ -226,10 +225,7 @@ namespace Tests
                 Assert.Equal(StatusBarStates.StatusInfo, p.Strip.StatusBarState);
                 Assert.False(p.Strip.JoystickDisabled);
 
-                TextWriter error = Console.Error;
-                StringWriter errors = new StringWriter();
-                Console.SetError(errors);
-                try
+                Assert.Equal(string.Empty, Pendant.Errors(() =>
                 {
                     p.Bar.Dispose();
                     p.Do("state MotorsOn", "mode Manual", "speed 10", "exec T_ROB1 Running", "taskpanel T_ROB1 Deactivated",
@@ -237,12 +233,7 @@ namespace Tests
                         "reflect TPSHOW SHOW", "reflect JOYSTICK_MSG ON");
                     TpsCtrlStatusBar.OpenView(TpsCtrlStatusBar.ViewType.Event);
                     Pendant.Pump(() => false, 100);
-                }
-                finally
-                {
-                    Console.SetError(error);
-                }
-                Assert.Equal(string.Empty, errors.ToString());
+                }));
             }, Cell("option SAFEMOVEPRO"));
         }
 

@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
@@ -186,10 +185,7 @@ namespace Tests
                 "<expr op=\"eq\" val=\"{0}\"><di>diNoFault</di><num>1</num></expr></expr>";
             Pendant.Run(p =>
             {
-                TextWriter error = Console.Error;
-                StringWriter errors = new StringWriter();
-                Console.SetError(errors);
-                try
+                Assert.Equal(string.Empty, Pendant.Errors(() =>
                 {
                     p.Do(string.Format(cellSafe, "0"), string.Format(lamp, "0"),
                         "tp T_ROB1 WaitUntil <expr op=\"eq\" val=\"0\"><bool cb=\"1\">cbCellSafe</bool><bool>TRUE</bool></expr>",
@@ -207,12 +203,7 @@ namespace Tests
                     p.Do(string.Format(cellSafe, "1"), string.Format(lamp, "1"));
                     Assert.True(Pendant.Pump(() => !Rows(rob).Contains("diDoorLeft = 1") && !Rows(plc).Contains("diNoFault = 1")),
                         string.Join("|", Rows(rob)) + " / " + string.Join("|", Rows(plc)));
-                }
-                finally
-                {
-                    Console.SetError(error);
-                }
-                Assert.Equal(string.Empty, errors.ToString());
+                }));
             }, StatusStripTests.Cell);
         }
 
