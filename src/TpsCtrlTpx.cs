@@ -380,13 +380,15 @@ namespace DRAVEVIO.Robotics.Tps.Controls
             try
             {
                 // Each button slot is BUTTON_WIDTH + BUTTON_OFFSET = 90 px wide, so the number of
-                // fully visible slots is the strip width divided by 90.
-                int visibleButtons = _pnlButtons.Width / (BUTTON_WIDTH + BUTTON_OFFSET);
+                // fully visible slots is the room between the two arrows divided by 90. The strip
+                // is moved left by -_offsetIndex slots, so button -_offsetIndex is the first one
+                // in view.
+                int visibleButtons = (_btRight.Left - _btLeft.Right) / (BUTTON_WIDTH + BUTTON_OFFSET);
                 int index = _pnlButtons.Controls.IndexOf(button);
                 int offset = _offsetIndex;
-                while (index < offset && index > offset + visibleButtons)
+                while (index < -offset || index >= visibleButtons - offset)
                 {
-                    if (index < offset)
+                    if (index < -offset)
                         offset++;
                     else
                         offset--;
@@ -396,7 +398,9 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                     _offsetIndex = offset;
                     for (int i = 0; i < _pnlButtons.Controls.Count; i++)
                     {
-                        ((TaskButton)_pnlButtons.Controls[i]).Visible = i > _offsetIndex && i < _offsetIndex + visibleButtons;
+                        // Buttons before the window stay shown: the left arrow only moves the
+                        // strip back over them.
+                        ((TaskButton)_pnlButtons.Controls[i]).Visible = i >= _offsetIndex && i < visibleButtons - _offsetIndex;
                     }
                     // The strip shifts by 90 px per offset step, starting 45 px in so that it
                     // clears the left arrow.
@@ -2949,10 +2953,9 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                         if (_eArgs.UIData != null)
                         {
                             TpReadNumEventArgs readNum = (TpReadNumEventArgs)_eArgs;
-                            // The integer check looks at the raw text for a point, so a comma
-                            // decimal that was converted for parsing still gets through as an
-                            // integer.
-                            if (readNum.AsInteger && _tbAnswer.Text.IndexOf('.') != -1)
+                            // The integer check looks at the converted text for a point, so a
+                            // comma decimal is refused too.
+                            if (readNum.AsInteger && ret.IndexOf('.') != -1)
                                 error = _tpsRM.GetString("VIEWOPR_TXT_E_ASINTEGER");
                             else if (readNum.MinValueEnabled && num < readNum.MinValue)
                                 error = string.Format(_tpsRM.GetString("VIEWOPR_TXT_E_MINVALUE"), readNum.MinValue);
@@ -3100,11 +3103,11 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                         // The comparison is done in float, so double rounding from repeated steps
                         // doesn't disable a step that lands exactly on the limit. For example,
                         // with 0.1 + 0.2 and a max of 0.3, plus stays enabled.
-                        _btMore.Enabled = (float)(tmp + _increment) <= tuneArgs.MaxValue;
+                        _btMore.Enabled = (float)(tmp + _increment) <= (float)tuneArgs.MaxValue;
                     }
                     if (tuneArgs.MinValueEnabled)
                     {
-                        _btLess.Enabled = (float)(tmp - _increment) >= tuneArgs.MinValue;
+                        _btLess.Enabled = (float)(tmp - _increment) >= (float)tuneArgs.MinValue;
                     }
                     string strFormat = GetNumFormat(_eArgs.InstructionName);
                     _tbAnswer.Text = tmp.ToString(strFormat, NFI_US);

@@ -354,6 +354,29 @@ namespace Tests
         }
 
         [Fact]
+        public void ButtonSelectedPastTheStripsEndScrollsIntoView()
+        {
+            string[] tasks = { "T_ROB1", "T_PLC", "T_A", "T_B", "T_C", "T_D", "T_E", "T_F" };
+            Pendant.Run(p =>
+            {
+                TpsCtrlStatusBar.OpenView(TpsCtrlStatusBar.ViewType.Operator);
+                Assert.True(Pendant.Pump(() => Shown(p, true)));
+                Reflect("BLOCK FOCUS");
+                foreach (string task in tasks)
+                {
+                    p.Do("tp " + task + " WaitDI di1 1");
+                }
+                Control strip = Find(Tpx(p), "OPWndBtnPan"), left = Find(Tpx(p), "OPWndLeftBtn"), right = Find(Tpx(p), "OPWndRightBtn");
+                Assert.True(Pendant.Field<bool>(Button(p, "T_F"), "_pressed"));
+                Assert.True(Button(p, "T_F").Visible && strip.Left + Button(p, "T_F").Right <= right.Left, strip.Left.ToString());
+
+                Reflect("REFRESH OP");
+                Assert.True(Pendant.Field<bool>(Button(p, "T_ROB1"), "_pressed"));
+                Assert.True(Button(p, "T_ROB1").Visible && strip.Left + Button(p, "T_ROB1").Left >= left.Right, strip.Left.ToString());
+            }, StatusStripTests.Cell.Concat(tasks.Skip(2).Select(t => "task " + t)).ToArray());
+        }
+
+        [Fact]
         public void ShowOpensTheLastViewAndTheLatestClosesIt()
         {
             Pendant.Run(p =>
