@@ -372,10 +372,10 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                             }
                             else if (expr.OperatorType == OperatorType.Logical)
                             {
-                                // An "or" nested under an "and" got an extra header row from
-                                // ReadOperand through EvaluateExpression. That row is stepped over
-                                // here so the keys stay aligned.
-                                if (expr.Operator == "or" && expr.Parent.Operator == "and")
+                                // An "or" or "xor" nested under an "and" got an extra header row
+                                // from ReadOperand through EvaluateExpression. That row is stepped
+                                // over here so the keys stay aligned.
+                                if ((expr.Operator == "or" || expr.Operator == "xor") && expr.Parent.Operator == "and")
                                 {
                                     _expLineStart++;                                   
                                 }
@@ -1665,8 +1665,9 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                                 else if (reader.Name.Equals("icon"))
                                 {
                                     // A non-integer icon value throws. The exception is caught
-                                    // below, and the fields read before it are kept.
-                                    this.Icon = reader.ReadElementContentAsInt();
+                                    // below, and the fields read before it are kept. ReadString
+                                    // stops on the end tag, so the next element is not skipped.
+                                    this.Icon = XmlConvert.ToInt32(reader.ReadString());
                                 }
                             }
                         }
@@ -2473,6 +2474,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                     {
                         ExceptionHelp.HandleException(this, "OnPaint", ae);
                     }
+                    imageAttributes.Dispose();
                 }
                 finally
                 {

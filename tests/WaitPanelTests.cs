@@ -273,6 +273,9 @@ namespace Tests
             // An icon that is not a number stops the reading; what was read before stays.
             args = new TpsCtrlExprsPanel.ArgsInfo("<args><header>Load</header><icon>warn</icon><msgarray>m</msgarray></args>");
             Assert.Equal(new object[] { "Load", string.Empty, 0 }, new object[] { args.Header, args.Message, args.Icon });
+            // The element right after the icon is read too.
+            args = new TpsCtrlExprsPanel.ArgsInfo("<args><icon>2</icon><msgarray>m</msgarray><image>part.png</image></args>");
+            Assert.Equal(new object[] { "m", "part.png", 2 }, new object[] { args.Message, args.Image, args.Icon });
         }
 
         [Fact]

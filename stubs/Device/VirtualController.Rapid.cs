@@ -343,7 +343,6 @@ namespace DRAVEVIO.Robotics.Dcl
                 {
                     xml.Append("<image>").Append(SecurityElement.Escape(f.Option("image"))).Append("</image>");
                 }
-                // icon goes last: the pendant's reader skips the element that follows it.
                 if (f.Option("icon") != null)
                 {
                     xml.Append("<icon>").Append(int.Parse(f.Option("icon"), CultureInfo.InvariantCulture)).Append("</icon>");
