@@ -151,7 +151,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 		#region Public properties
 
 		/// <summary>
-		/// Write-only; the caller enables Next when a newer message exists. In acknowledge mode
+		/// Write-only; the caller enables Next when an older message exists. In acknowledge mode
 		/// ShowEvent disables it again, so set it after ShowEvent.
 		/// </summary>
 		public bool NextButton
@@ -315,10 +315,10 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 				else
 				{
 					_miOk.Text		= _tpsRM.GetString("COMMON_TXT_OK");
-					// _miPrev gets the NEXT text and _miNext the PREV text; the same pairing is
+					// _miPrev gets the PREV text and _miNext the NEXT text; the same pairing is
 					// used in InitializeComponent.
-					_miPrev.Text	= _tpsRM.GetString("STBEVT_TXT_NEXT");
-					_miNext.Text	= _tpsRM.GetString("STBEVT_TXT_PREV");
+					_miPrev.Text	= _tpsRM.GetString("STBEVT_TXT_PREV");
+					_miNext.Text	= _tpsRM.GetString("STBEVT_TXT_NEXT");
 					_miShowLog.Text	= string.Empty;
 				}
 				// Show Log is clickable only in acknowledge mode; in browse mode its text is blank
@@ -443,14 +443,14 @@ namespace DRAVEVIO.Robotics.Tps.Controls
             this._miShowLog.Text="Show Log";
 			this._miShowLog.Click += new System.EventHandler(this._miShowLog_Click);
 
-            // barImItemNext
+            // barImItemPrev
             this._miPrev.Enabled=false;
-            this._miPrev.Text = _tpsRM.GetString("STBEVT_TXT_NEXT");
+            this._miPrev.Text = _tpsRM.GetString("STBEVT_TXT_PREV");
             this._miPrev.Click	+= new System.EventHandler(this.cmdBarIItemPrev_Click); 
 
-            //barImItemPrev
+            //barImItemNext
             this._miNext.Enabled = false;
-            this._miNext.Text = _tpsRM.GetString("STBEVT_TXT_PREV");
+            this._miNext.Text = _tpsRM.GetString("STBEVT_TXT_NEXT");
 			this._miNext.Click	+= new System.EventHandler(this._miNext_Click);
             //barImItemOk
             this._miOk.Text = "Acknowledge";

@@ -234,6 +234,8 @@ namespace Tests
                 Assert.Equal("Description\nManual mode.\n\nConsequences\nSlow runs.\n\nProbable causes\nThe key was turned.\n\nActions\nTurn the key.", v.Text("_messageText"));
                 Assert.Equal(Color.Gold.ToArgb(), v.Icon.ToArgb());
                 Assert.Equal("OK", v.Item("_miOk").Text);
+                // Next steps down the newest-first list, Previous up.
+                Assert.Equal(new[] { "Previous", "Next" }, new[] { v.Item("_miPrev").Text, v.Item("_miNext").Text });
                 Assert.True(v.Item("_miPrev").Enabled && v.Item("_miNext").Enabled);
                 Assert.False(v.Item("_miShowLog").Enabled);
 
