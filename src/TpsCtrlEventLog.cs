@@ -1323,7 +1323,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 				if(this._progressBar!= null)
 				{
 					this._progressBar._timer.Enabled = false;
-					this._progressBar.Dispose(true);
+					this._progressBar.Dispose();
 					this._progressBar = null;
 				}
 			}

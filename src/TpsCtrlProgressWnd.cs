@@ -138,6 +138,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls {
 				if (this._pBar.Value >= this._pBar.Maximum) {
 					this._pBar.Value = 0;
 				}
+				this._pBar.Value++;
 
 				// SaveLogFile acts as a started flag, so the save thread is launched only on the
 				// first tick after it is false. The start runs on the UI thread, because Forms
@@ -155,6 +156,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls {
 				}
 
 				this._timer.Enabled = false;
+				ExceptionHelp.HandleException(this, "_timer_Tick", exces);
 			}
 		}
 
@@ -162,7 +164,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls {
 		/// Each field is nulled after disposal, and IsDisposed guards the whole block, so repeated
 		/// calls do nothing.
 		/// </summary>
-		internal void Dispose( bool disposing ) {
+		protected override void Dispose( bool disposing ) {
 			try {
 				if(!IsDisposed)	{
 					// Release the managed resources you added in this derived class here.

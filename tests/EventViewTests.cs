@@ -374,6 +374,11 @@ namespace Tests
 
                 File.WriteAllText(Path.Combine(root, name + "_1.txt"), "");
                 Assert.Equal("ctrl:/" + name + "_2.txt", SaveAs(v, null));
+
+                // Disposed before the progress window's first tick: its timer goes with it and no save starts.
+                SaveAs(v, "late.txt");
+                Assert.Equal(string.Empty, Pendant.Errors(() => { p.Bar.Dispose(); Pendant.Pump(() => false, 300); }));
+                Assert.DoesNotContain(VirtualController.Requests, r => r.EndsWith("late.txt"));
             }, Log.Concat(new[] { "option CellLink", "event 5 Warning 50101 Stop | x | | | | ROB_1;<arg2>;y", "event 5 Warning 50102 Empty | x | | | | ;y" }).ToArray()));
         }
 
