@@ -272,7 +272,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 			// Message box
 			this.Message.Location = new Point(88, 10);
 			this._txtMessage.Multiline = true;
-			this._txtMessage.ScrollBars = ScrollBars.Horizontal;
+			this._txtMessage.ScrollBars = ScrollBars.Vertical;
 			this.Message.Size = new System.Drawing.Size(376, 210);
 			this._txtMessage.TextAlign = HorizontalAlignment.Left;
 			this._txtMessage.WordWrap = true;

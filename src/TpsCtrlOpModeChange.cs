@@ -273,7 +273,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls {
 			// 
 			this._textBoxInformation.Location = new System.Drawing.Point(88, 10);
 			this._textBoxInformation.Multiline = true;
-			this._textBoxInformation.ScrollBars = System.Windows.Forms.ScrollBars.Horizontal;
+			this._textBoxInformation.ScrollBars = System.Windows.Forms.ScrollBars.Vertical;
 			this._textBoxInformation.Size = new System.Drawing.Size(376, 210);
 			this._textBoxInformation.TextAlign = System.Windows.Forms.HorizontalAlignment.Left;
 			this._textBoxInformation.WordWrap = true;

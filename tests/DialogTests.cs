@@ -395,6 +395,8 @@ namespace Tests
                 Assert.Contains(Lines("", M("DISABLEDTASKS_ENABLED"), M("BLOCKEDSIGNALS_REMOVED_SIMULATION"),
                     M("ILLEGALENTRYPOINTMSG_MOVE_PP"), M("SPEED_OVERRIDE"), M("RUNMODE_FOREVER"),
                     M("STEXEC_STARTED"), M("RAPIDSPY_OFF"), M("PROFIENERGY_OFF"), ""), Text(p.Dialog<TpsCtrlOpModeChange>()));
+                // The wrapped lines run past the box: a vertical bar scrolls them into view.
+                Assert.True(Pendant.Field<ScrollBar>(Pendant.Field<TextBoxBase>(p.Dialog<TpsCtrlOpModeChange>(), "_textBoxInformation"), "vscroll").Visible);
 
                 p.Do("mode Manual", "mode AutoChange " + string.Join(" ", types.Select(t => t + "=Disabled")));
                 TpsCtrlOpModeChange dialog = p.Dialog<TpsCtrlOpModeChange>();
