@@ -103,6 +103,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 
 		protected override void  Dispose(bool disposing)
 		{
+            if( disposing && _blackPen != null ) _blackPen.Dispose();
             base.Dispose(disposing);
         }
 

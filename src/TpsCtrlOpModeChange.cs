@@ -175,6 +175,8 @@ namespace DRAVEVIO.Robotics.Tps.Controls {
 		protected override void Dispose( bool disposing ) {
 			try {
 				if(!IsDisposed)	{
+					if (disposing && _dclController != null)
+						_dclController.Dispose();
 					base.Dispose(disposing);
 				}
 			}
