@@ -341,15 +341,19 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 							_dclJogging.JogError += value;
 						}
 
-						// A new Rapid object and task list are built on every add; the tasks
-						// collected are all hooked to this handler and unhooked and disposed
+						// The Rapid object is made on the first add; every add appends its own
+						// tasks, hooked to this handler, and all are unhooked and disposed
 						// together on remove.
-						_dclRapid = new Rapid.Rapid();
+						if(_dclRapid == null)
+						{
+							_dclRapid = new Rapid.Rapid();
+						}
 						if(_dclRapid != null)
 						{
 							Rapid.TaskInfo[] taskInfoArr = _dclRapid.Tasks;
 							if(taskInfoArr.Length > 0)
 							{
+								int firstNew = _rapidTasks.Count;
 								Rapid.Task task;
 								foreach(Rapid.TaskInfo taskInfo in taskInfoArr)
 								{
@@ -360,7 +364,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 									}
 								}
 
-								foreach(Rapid.Task rapidTask in _rapidTasks)
+								foreach(Rapid.Task rapidTask in _rapidTasks.GetRange(firstNew, _rapidTasks.Count - firstNew))
 								{
 									rapidTask.BuildStatus += value;
 								}
@@ -1216,9 +1220,8 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 		{
 			try
 			{
-				// The same tabs builder is shared down the recursion and never shortened, so
-				// indentation only grows. Each nested level, and each later sibling after a nested
-				// one, is indented one tab deeper.
+				// Each nested level gets its own copy of the tabs builder, one tab deeper, so
+				// later siblings keep their parent's indentation.
 				tabs.Append(_stSpacesBtwnClmnsInLogFile);
 				for(int j=0; j<optArr.Length; j++)
 				{
@@ -1227,7 +1230,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 					str.Append(optArr[j].Name);
 					if(optArr[j].SubOptions.Length > 0)
 					{
-						ComposeOptionsSection(optArr[j].SubOptions, str, tabs);
+						ComposeOptionsSection(optArr[j].SubOptions, str, new StringBuilder(tabs.ToString()));
 					}
 				}
 			}
@@ -1379,6 +1382,8 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 						if(CheckFileName(fileName) == false)
 						{
 							GTPUMessageBox.Show(_getTabControl(), null, string.Format(_tpsRM.GetString("STBEVT_TXT_SAVELOGFAILEDMSG"), _saveFileDialog.FileName), _tpsRM.GetString("STBEVT_TXT_SAVELOGFAILEDTITLE"), MessageBoxIcon.Error, MessageBoxButtons.OK);
+							_dclFileSystem.Dispose();
+							_dclFileSystem = null;
 						}
 						else
 						{
