@@ -175,6 +175,8 @@ namespace DRAVEVIO.Robotics.Tps.Controls {
 		protected override void Dispose( bool disposing ) {
 			try {
 				if(!IsDisposed)	{
+					if (disposing && _dclController != null)
+						_dclController.Dispose();
 					base.Dispose(disposing);
 				}
 			}
@@ -273,7 +275,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls {
 			// 
 			this._textBoxInformation.Location = new System.Drawing.Point(88, 10);
 			this._textBoxInformation.Multiline = true;
-			this._textBoxInformation.ScrollBars = System.Windows.Forms.ScrollBars.Horizontal;
+			this._textBoxInformation.ScrollBars = System.Windows.Forms.ScrollBars.Vertical;
 			this._textBoxInformation.Size = new System.Drawing.Size(376, 210);
 			this._textBoxInformation.TextAlign = System.Windows.Forms.HorizontalAlignment.Left;
 			this._textBoxInformation.WordWrap = true;

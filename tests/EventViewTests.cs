@@ -234,6 +234,8 @@ namespace Tests
                 Assert.Equal("Description\nManual mode.\n\nConsequences\nSlow runs.\n\nProbable causes\nThe key was turned.\n\nActions\nTurn the key.", v.Text("_messageText"));
                 Assert.Equal(Color.Gold.ToArgb(), v.Icon.ToArgb());
                 Assert.Equal("OK", v.Item("_miOk").Text);
+                // Next steps down the newest-first list, Previous up.
+                Assert.Equal(new[] { "Previous", "Next" }, new[] { v.Item("_miPrev").Text, v.Item("_miNext").Text });
                 Assert.True(v.Item("_miPrev").Enabled && v.Item("_miNext").Enabled);
                 Assert.False(v.Item("_miShowLog").Enabled);
 
@@ -372,6 +374,11 @@ namespace Tests
 
                 File.WriteAllText(Path.Combine(root, name + "_1.txt"), "");
                 Assert.Equal("ctrl:/" + name + "_2.txt", SaveAs(v, null));
+
+                // Disposed before the progress window's first tick: its timer goes with it and no save starts.
+                SaveAs(v, "late.txt");
+                Assert.Equal(string.Empty, Pendant.Errors(() => { p.Bar.Dispose(); Pendant.Pump(() => false, 300); }));
+                Assert.DoesNotContain(VirtualController.Requests, r => r.EndsWith("late.txt"));
             }, Log.Concat(new[] { "option CellLink", "event 5 Warning 50101 Stop | x | | | | ROB_1;<arg2>;y", "event 5 Warning 50102 Empty | x | | | | ;y" }).ToArray()));
         }
 
