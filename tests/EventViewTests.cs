@@ -342,7 +342,22 @@ namespace Tests
                 Assert.Equal("Jog failed", v.Text("_messageTitle"));
                 Assert.Equal("Description\nThe jog request was refused.\nThis message is not stored in the event log.\n\n", v.Text("_messageText"));
                 Assert.Equal(" Jog failed", p.Strip.MessageText);
+                // A second entry waits for the pending popup to be acknowledged.
+                p.Do("fplog Jog failed again | b");
+                Assert.Equal("Jog failed", v.Text("_messageTitle"));
+                v.Item("_miOk").PerformClick();
+                Assert.Equal("Jog failed again", v.Text("_messageTitle"));
+                Assert.Equal(" Jog failed again", p.Strip.MessageText);
             }, Log);
+            // Entries logged before the bar was installed pop up one after the other.
+            Pendant.Run(p =>
+            {
+                View v = Of(p);
+                Assert.Equal("Early one", v.Text("_messageTitle"));
+                v.Item("_miOk").PerformClick();
+                Assert.True(v.Msg.Visible);
+                Assert.Equal("Early two", v.Text("_messageTitle"));
+            }, Log.Concat(new[] { "fplog Early one | a", "fplog Early two | b" }).ToArray());
         }
 
         [Fact]
