@@ -50,6 +50,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls {
 		private ArrayList _pendingObjects;
 
 		private event EventHandler _refreshDataInt;
+		private bool _messagesHooked;
 
 		private EventMessage _errorMessageNotYetAcknowledge;
 		private EventBarBase.EventBarState currentOPState;
@@ -135,13 +136,13 @@ namespace DRAVEVIO.Robotics.Tps.Controls {
 		/// </summary>
 		public event EventHandler RefreshData {
 			// The first subscriber triggers InitMessages, so message hooks are wired only once
-			// someone listens; removing every handler and adding one again wires them a second
-			// time, doubling NewMessage_Received calls.
+			// someone listens; a subscriber after all have gone does not wire them again.
 			add {
 				bool needInit;
 
 				lock (_eLock) {
-					needInit = (_refreshDataInt == null);
+					needInit = !_messagesHooked;
+					_messagesHooked = true;
 					_refreshDataInt += value;
 					if(needInit)
 						InitMessages();
