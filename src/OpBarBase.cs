@@ -206,8 +206,16 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 				System.Threading.Thread.Sleep(200);
 			
 				// Invoke marshals to the UI thread and blocks the caller until the listeners have
-				// returned.
-				Invoke(new EventHandler(rapid_ExecutionStateChangeUI),new object[]{sender, args});
+				// returned; it throws while the bar has no window handle, which is reported here
+				// instead of reaching the Rapid event source.
+				try
+				{
+					Invoke(new EventHandler(rapid_ExecutionStateChangeUI),new object[]{sender, args});
+				}
+				catch (System.Exception ex)
+				{
+					ExceptionHelp.TraceHandledSystemExceptions( this, "rapid_ExecutionStateChange", ex );
+				}
 			}
 		}
 
