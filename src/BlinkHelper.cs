@@ -17,6 +17,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
     private Image _imNormal;
     private Image _imPressed;
     private Image _imBlink;
+    private Image _imInverted;
     private ImageAttributes _imageAttribute;
     private Timer _timer;
     private TpsControl _control;
@@ -156,7 +157,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 						// The inverted image is built once from the normal image on the first
 						// pressed paint and cached; if InitImages passed no pressed image,
 						// _imNormal must be set by then.
-						_imPressed = TpsControl.InvertImage(_imNormal);
+						_imPressed = _imInverted = TpsControl.InvertImage(_imNormal);
 					}
 					im = _imPressed;
 				}
@@ -185,12 +186,17 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 
     public void Dispose()
     {
-      // Only the timer is released; the images and the MouseDown handler are left as they are.
+      // The timer, the image attributes and the inverted image the helper made itself are
+      // released, and the MouseDown handler is detached; the given images are left to their owner.
       if(_timer != null)
       {
         _timer.Dispose();
         _timer = null;
       }    
+      _imageAttribute.Dispose();
+      if(_imInverted != null)
+        _imInverted.Dispose();
+      _control.MouseDown -= new MouseEventHandler(Control_MouseDown);
     }
 
     #endregion
