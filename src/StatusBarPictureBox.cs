@@ -564,10 +564,11 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                         //Show Status Info
                         case StatusBarStates.StatusInfo:
                             bool isSmall = false;
+                            string opModeText = _strOperatingMode;
 
                             int textSpace = _statusTextWidth - 15;
-                            // No more than 12 unit icons are counted, yet the foreach below draws
-                            // every entry. Icon x positions start from this capped count.
+                            // No more than 12 unit icons are counted and drawn. Icon x positions
+                            // start from this capped count.
                             int mechUnitsSize = Math.Min(mechUnitsStatus.Length, 12);
 
                             // More than six units, or an emergency stop state, leaves less room.
@@ -588,9 +589,8 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                                 if (_strOperatingMode == this._tpsRM.GetString("COMMON_TXT_OPMODEAUTOCHANGE") ||
                                     _strOperatingMode == this._tpsRM.GetString("COMMON_TXT_OPMODEMANFULLCHANGE"))
                                 {
-                                    // This changes the stored mode text itself, not only the drawn
-                                    // copy. The short form stays until the mode is set again.
-                                    _strOperatingMode = this._tpsRM.GetString("COMMON_TXT_OPMODECHANGESHORT");
+                                    // Only the drawn copy is shortened; the stored mode text stays.
+                                    opModeText = this._tpsRM.GetString("COMMON_TXT_OPMODECHANGESHORT");
                                 }
 
                                 if (mechUnitsSize > 4)
@@ -608,7 +608,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 
                             rect = new System.Drawing.Rectangle(8, 5, textSpace, 20);
                             rect.Offset(delta, delta);
-                            e.Graphics.DrawString(_strOperatingMode, _font, _brushStatusInfoText, rect.X, rect.Y);
+                            e.Graphics.DrawString(opModeText, _font, _brushStatusInfoText, rect.X, rect.Y);
 
                             rect = new System.Drawing.Rectangle(8, 24, _statusTextWidth, 20);
                             rect.Offset(delta, delta);
@@ -676,6 +676,9 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 
                                     foreach (MechanicalUnitStatus unitStatus in mechUnitsStatus)
                                     {
+                                        // The last slot has been drawn.
+                                        if (xPos < 0)
+                                            break;
                                         // Only the robot image size is used for the icon
                                         // rectangle, so all unit images are expected to match it.
                                         System.Drawing.Image im = _robotActive;
@@ -1053,7 +1056,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
         {
             try
             {
-                // Images, the font and _brushNonMotExeText are not disposed here.
+                // The font and the face images given to InitImages are not disposed here.
                 if (disposing)
                 {
                     if (_brushStatusInfoText != null)
@@ -1094,6 +1097,14 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                         _robInactivePen.Dispose();
                         _robInactivePen = null;
                     }
+                    if (_brushNonMotExeText != null)
+                    {
+                        _brushNonMotExeText.Dispose();
+                        _brushNonMotExeText = null;
+                    }
+                    _imageAttribute.Dispose();
+                    foreach (System.Drawing.Image im in new System.Drawing.Image[] { _robotActive, _robotInactive, _extMultiAxisActive, _extMultiAxisInactive, _extSingleAxisActive, _extSingleAxisInactive })
+                        im.Dispose();
                 }
 
                 base.Dispose(disposing);
