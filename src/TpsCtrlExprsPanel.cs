@@ -1478,10 +1478,9 @@ namespace DRAVEVIO.Robotics.Tps.Controls
         #region IDisposable Members
 
         /// <summary>
-        /// Only calls made through the IDisposable interface run this. The timer is disposed here,
-        /// which stops further ticks.
+        /// The parent's dispose runs this too. The timer is disposed here, which stops further ticks.
         /// </summary>
-        void IDisposable.Dispose()
+        protected override void Dispose(bool disposing)
         {
             try
             {
@@ -1535,6 +1534,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                         this._timer.Dispose();
                         this._timer = null;
                     }
+                    base.Dispose(disposing);
                 }
             }
             catch (GeneralException ae)

@@ -152,6 +152,13 @@ namespace Tests
                 Tap(panel, "flag1 = TRUE");
                 Assert.Equal(new[] { "flag1 = TRUE" }, Rows(panel));
                 Assert.Equal(0, List(panel).Items[0].ImageIndex);
+
+                // A new wait replaces the panel, and the old panel's polling ends with it.
+                Assert.Equal(string.Empty, Pendant.Errors(() =>
+                {
+                    p.Do(WaitFlag1);
+                    Pendant.Pump(() => false, 1200);
+                }));
             }, StatusStripTests.Cell);
         }
 
