@@ -400,7 +400,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                     {
                         // Buttons before the window stay shown: the left arrow only moves the
                         // strip back over them.
-                        ((TaskButton)_pnlButtons.Controls[i]).Visible = i >= _offsetIndex && i < visibleButtons - _offsetIndex;
+                        _pnlButtons.Controls[i].Visible = i >= _offsetIndex && i < visibleButtons - _offsetIndex;
                     }
                     // The strip shifts by 90 px per offset step, starting 45 px in so that it
                     // clears the left arrow.
@@ -1536,7 +1536,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                                         int nIndex = int.Parse(panel.Answer);
                                         // Answer holds the zero-based list index, which the list
                                         // panel sets to "0" when nothing was selected.
-                                        string s = (string)tpEventArgs.Texts[nIndex];
+                                        string s = tpEventArgs.Texts[nIndex];
                                         if (ctrl._buttonText != string.Empty)
                                             s = s + " -> " + ctrl._buttonText;
                                         _parent._commonButton.LogAnswer(tpEventArgs, s, true);
@@ -1622,7 +1622,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                     _panel.Answered += new EventHandler(Ctrl_Answered);
                     _userInput = true;
 
-                    bool implementedPanels = _implementedPanels.Contains(_panel.GetType().FullName);
+                    bool isImplementedPanel = _implementedPanels.Contains(_panel.GetType().FullName);
                     bool maximize = false;
 
                     // Without a focus block the panel opens at once only when its button is the
@@ -1631,7 +1631,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                     {
                         maximize = _parent._pnlButtons.Controls.Count == 1;
                     }
-                    else if (_parent._blockAutoFocus && implementedPanels && !TpsCtrlOpLauncher.IsVisible)
+                    else if (_parent._blockAutoFocus && isImplementedPanel && !TpsCtrlOpLauncher.IsVisible)
                     {
                         maximize = false;
                     }
@@ -1823,9 +1823,9 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                         _panel.AddText(e, e.Text);
                     }
                 }
-                catch (Exception e1)
+                catch (Exception ex)
                 {
-                    ExceptionHelp.GenerateException(this, "TpWrite", e1);
+                    ExceptionHelp.GenerateException(this, "TpWrite", ex);
                 }
             }
 
@@ -2262,7 +2262,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                         {
                             // The list is capped at 11 rows, and the oldest row is dropped before
                             // each add. This matches the shared queue limit.
-                            if (_listView.Items.Count >= 11)
+                            if (_listView.Items.Count >= MessageQueue.MAXTPWRITEITEMS)
                                 _listView.Items.RemoveAt(0);
                             _listView.Items.Add(item);
                             firstTime = false;
@@ -2305,7 +2305,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
         /// panel sits on the right for images, the numpad or limits, and a command bar carries OK.
         /// OK begins disabled until an answer exists.
         /// </summary>
-        private abstract class TaskReadBase1 : TaskPanel
+        private abstract class TaskReadBase : TaskPanel
         {
             private CommandBar _commandBar;
             protected MenuItem _miOk;
@@ -2330,7 +2330,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 
             #region Functions
 
-            public TaskReadBase1(TpsCtrlTpx parent, TaskButton button, TpxEventArgs e)
+            public TaskReadBase(TpsCtrlTpx parent, TaskButton button, TpxEventArgs e)
                 : base(parent, button, e)
             {
                 try
@@ -2341,7 +2341,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                 }
                 catch (Exception ex)
                 {
-                    ExceptionHelp.GenerateException(this, "TaskReadBase1", ex);
+                    ExceptionHelp.GenerateException(this, "TaskReadBase", ex);
                 }
             }
 
@@ -2615,7 +2615,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
         /// texts or a standard button set. Plain requests get one item per function key. The answer
         /// is the zero-based item index.
         /// </summary>
-        private class TaskReadFK : TaskReadBase1
+        private class TaskReadFK : TaskReadBase
         {
             private Image _image;
             private ImageAttributes _imageAttr;
@@ -2816,7 +2816,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
         /// Numeric entry uses a numpad targeting the answer box. On OK the input goes through
         /// parsing, the integer check and the min/max check before it is returned.
         /// </summary>
-        private class TaskReadNum : TaskReadBase1
+        private class TaskReadNum : TaskReadBase
         {
             private const int XOffSet = 5;
             protected NumPad _numPad;
@@ -2947,7 +2947,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                     {
                         if (Environment.OSVersion.Platform != PlatformID.WinCE)
                         {
-                            ret = ret.ToString().Replace(',', '.');
+                            ret = ret.Replace(',', '.');
                         }
                         double num = double.Parse(ret, NFI_US);
                         if (_eArgs.UIData != null)
@@ -2996,7 +2996,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
         /// because the box is read-only. The step buttons turn off when the next step would cross a
         /// limit.
         /// </summary>
-        private class TaskReadTune : TaskReadBase1
+        private class TaskReadTune : TaskReadBase
         {
             private const int XOffSet = 5;
             private Button _btMore;
@@ -3158,7 +3158,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
         /// Text entry through the alpha pad. The typed text is returned, and the answer handler
         /// wraps it in quotes.
         /// </summary>
-        private class TaskReadStr : TaskReadBase1
+        private class TaskReadStr : TaskReadBase
         {
             private MenuItem _miABC;
 
@@ -3291,7 +3291,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
         /// List selection. The answer is the zero-based selected row, or "0" when there is none.
         /// The chosen button's index, text and dialog result are kept for the answer handler.
         /// </summary>
-        private class TaskReadList : TaskReadBase1
+        private class TaskReadList : TaskReadBase
         {
             private ListView _listView;
             private ImageList _imageList;
@@ -3316,18 +3316,18 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                     _panel.Parent = null;
                     _panel.Dispose();
                     Menu.MenuItems.Clear();
-                    string[] temp;
+                    string[] buttons;
                     if (e.UIData.ButtonTexts.Length != 0)
-                        temp = e.UIData.ButtonTexts;
+                        buttons = e.UIData.ButtonTexts;
                     else if (e.UIData.ButtonsEnabled)
-                        temp = GetButtonsTexts(e.UIData.Buttons);
+                        buttons = GetButtonsTexts(e.UIData.Buttons);
                     else
                     {
-                        temp = new string[0];
+                        buttons = new string[0];
                         _listView.Height += 42;
                         _listView.BringToFront();
                     }
-                    foreach (string res in temp)
+                    foreach (string res in buttons)
                     {
                         MenuItem mi = new MenuItem(res);
                         mi.DockToRight = true;
@@ -3338,8 +3338,8 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                     string imageName;
                     for (int i = 0; i < e.Texts.Count; i++)
                     {
-                        DRAVEVIO.Robotics.Tps.Windows.Forms.ListViewItem item = new DRAVEVIO.Robotics.Tps.Windows.Forms.ListViewItem((string)e.Texts[i]);
-                        imageName = (string)e.ImageNames[i];
+                        DRAVEVIO.Robotics.Tps.Windows.Forms.ListViewItem item = new DRAVEVIO.Robotics.Tps.Windows.Forms.ListViewItem(e.Texts[i]);
+                        imageName = e.ImageNames[i];
                         if (imageName != string.Empty)
                         {
                             Image image = _tpsRM.GetImage(imageName);
@@ -3356,7 +3356,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                     }
                     // The 1-based default row is preselected only when the list has buttons and
                     // the row exists. For example, a default of 3 selects row index 2.
-                    if (temp.Length != 0 && e.DefaultIndex != 0 && e.DefaultIndex <= _listView.Items.Count)
+                    if (buttons.Length != 0 && e.DefaultIndex != 0 && e.DefaultIndex <= _listView.Items.Count)
                     {
                         _listView.SelectedIndex = e.DefaultIndex - 1;
                     }
