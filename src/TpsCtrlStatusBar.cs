@@ -103,7 +103,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 
         // Object from DCL
         private static bool _active = false;
-        private bool ak;
+        private bool _isSafetyOptionPresent;
 
 		private DRAVEVIO.Robotics.Dcl.Controller _dclController;
 		private DRAVEVIO.Robotics.Dcl.Rapid.Rapid _rapid;
@@ -542,7 +542,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 			// The safety mode is read once, before the switch, so every branch in one transition
 			// sees the same value. When the option is missing or the read fails, returnVal is
 			// false and every fallback goes to Welcome.
-			SafetyModeStatus safetymode = 0;
+			SafetyModeStatus safetymode = SafetyModeStatus.None;
 			
             bool returnVal = GetCurrentSafetyMode(ref safetymode);
 			
@@ -868,7 +868,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 		{
 			if (_dclController != null && IsSafetyOptionPresent)
 			{
-				mode = 0;
+				mode = SafetyModeStatus.None;
 				try
 				{
 					int returnVal = _dclController.GetSafetyModeStatus(ref mode);
@@ -1046,8 +1046,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 		{
 			try
 			{
-				SendEventHandler updateStatusBar = new SendEventHandler(UpdateStatusbarMessage);
-				this.Invoke(updateStatusBar, new object[] { sender, e });
+				this.Invoke(new SendEventHandler(UpdateStatusbarMessage), new object[] { sender, e });
 			}
 			catch (System.Exception ex)
 			{
@@ -1105,8 +1104,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 					{
 						if (message.Message == "CLOSE_OP_WND")
 						{
-							SendEventHandler sendEventHandler = new SendEventHandler(CloseOpWnd);
-							this.Invoke(sendEventHandler, new object[] { null, null });
+							this.Invoke(new SendEventHandler(CloseOpWnd), new object[] { null, null });
 						}
 					}
 					else if (message.Category == "JOYSTICK_MSG")
@@ -1155,13 +1153,13 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 				_pnlEvent.SystemName = _dclController.SystemName;
 				_pnlEvent.ControllerName = _dclController.Name;
 				string ip = string.Empty;
-				string dum1 = string.Empty;
-				string dum2 = string.Empty;
+				string mac = string.Empty;
+				string subnetMask = string.Empty;
 				try
 				{
 					// An IP lookup failure is swallowed, and the panel then shows an empty
 					// address.
-					_dclController.GetIPSettings(ref ip, ref dum1, ref dum2);
+					_dclController.GetIPSettings(ref ip, ref mac, ref subnetMask);
 				}
 				catch (GeneralException) { }
 
@@ -1295,17 +1293,17 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 			{
 				Rapid.TaskPanelItem[] rapidTaskPanel = _rapid.GetTaskPanel();
 
-				string mechUnitName;
+				string taskName;
 				// Only motion tasks match. A unit whose task is absent keeps its previous
 				// activated flag.
 				foreach (MechUnit mUnit in _mechUnits)
 				{
-					mechUnitName = mUnit.Task;
+					taskName = mUnit.Task;
 					foreach (Rapid.TaskPanelItem item in rapidTaskPanel)
 					{
 						if (item.Motion == true)
 						{
-							if (item.Name == mechUnitName)
+							if (item.Name == taskName)
 							{
 								MechanicalUnitStatus mus = (MechanicalUnitStatus)_mechUnitsStatusTable[mUnit.MechUnitInfo.Name];
 								mus.MechUnitActivated = ((item.State == TaskSelectionState.Activated) && (mUnit.Activated));
@@ -1671,7 +1669,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 									// Commissioning first, then Service, otherwise Welcome.
 									if (IsSafetyOptionPresent)
 									{
-										SafetyModeStatus safetymode = 0;
+										SafetyModeStatus safetymode = SafetyModeStatus.None;
 										bool returnVal = GetCurrentSafetyMode(ref safetymode);
 										if (returnVal && safetymode.Equals(SafetyModeStatus.Commissioning))
 										{
@@ -1964,8 +1962,8 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 
         private bool IsSafetyOptionPresent
         {
-            get { return ak; }
-            set { ak = value; }
+            get { return _isSafetyOptionPresent; }
+            set { _isSafetyOptionPresent = value; }
         }
 
 		/// <summary>
@@ -2260,8 +2258,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 
 					this.NumberOfExecutingTasks = this.GetNumberOfExecutingTasks();
 				}
-				SendEventHandler sendEventHandler = new SendEventHandler(UpdateStatusbarMessage);
-				this.Invoke(sendEventHandler, new object[] { sender, System.EventArgs.Empty });
+				this.Invoke(new SendEventHandler(UpdateStatusbarMessage), new object[] { sender, System.EventArgs.Empty });
 
 			}
 			catch (GeneralException ge)
