@@ -138,7 +138,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 		
 		#region Constructor and Destructor
 
-		public InfoBarBase(object Parent, ITafSite tafSite, Controller dclController)
+		public InfoBarBase(object parent, ITafSite tafSite, Controller dclController)
 		{
             try
             {
@@ -158,7 +158,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                 // localized strings from the resource
                 _tpsRM = new TpsResourceManager();
 
-                _parent = Parent;
+                _parent = parent;
                 _iTafSite = tafSite;
                 _dclController = dclController;
 
@@ -567,42 +567,26 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                         // Each energy state closes the dialog of the previous state before showing
                         // its own; all Invokes run in order on the UI thread.
                         case SystemEnergyState.Pausing:
-                            EventHandler functionCall1 = new EventHandler(ShowEnergySavingPausingDlg);
-                            object[] parameters1 = new object[] { sender, e };
-                            Invoke(functionCall1, parameters1);
+                            Invoke(new EventHandler(ShowEnergySavingPausingDlg), new object[] { sender, e });
                             break;
 
                         case SystemEnergyState.OnPauseMode:
-                            EventHandler functionCall2 = new EventHandler(CloseEnergySavingPausingDlg);
-                            object[] parameters2 = new object[] { sender, e };
-                            Invoke(functionCall2, parameters2);
-                            EventHandler functionCall3 = new EventHandler(ShowEnergySavingPausedDlg);
-                            object[] parameters3 = new object[] { sender, e };
-                            Invoke(functionCall3, parameters3);
+                            Invoke(new EventHandler(CloseEnergySavingPausingDlg), new object[] { sender, e });
+                            Invoke(new EventHandler(ShowEnergySavingPausedDlg), new object[] { sender, e });
                             break;
 
                         case SystemEnergyState.Resuming:
-                            EventHandler functionCall4 = new EventHandler(CloseEnergySavingPausedDlg);
-                            object[] parameters4 = new object[] { sender, e };
-                            Invoke(functionCall4, parameters4);
-                            EventHandler functionCall5 = new EventHandler(ShowEnergySavingResumingDlg);
-                            object[] parameters5 = new object[] { sender, e };
-                            Invoke(functionCall5, parameters5);
+                            Invoke(new EventHandler(CloseEnergySavingPausedDlg), new object[] { sender, e });
+                            Invoke(new EventHandler(ShowEnergySavingResumingDlg), new object[] { sender, e });
                             break;
 
                         // A resume timeout is handled like Normal: every energy-saving dialog is
                         // closed.
                         case SystemEnergyState.ResumeTimedout:
                         case SystemEnergyState.Normal:
-                            EventHandler functionCall6 = new EventHandler(CloseEnergySavingPausingDlg);
-                            object[] parameters6 = new object[] { sender, e };
-                            Invoke(functionCall6, parameters6);
-                            EventHandler functionCall7 = new EventHandler(CloseEnergySavingPausedDlg);
-                            object[] parameters7 = new object[] { sender, e };
-                            Invoke(functionCall7, parameters7);
-                            EventHandler functionCall8 = new EventHandler(CloseEnergySavingResumingDlg);
-                            object[] parameters8 = new object[] { sender, e };
-                            Invoke(functionCall8, parameters8);
+                            Invoke(new EventHandler(CloseEnergySavingPausingDlg), new object[] { sender, e });
+                            Invoke(new EventHandler(CloseEnergySavingPausedDlg), new object[] { sender, e });
+                            Invoke(new EventHandler(CloseEnergySavingResumingDlg), new object[] { sender, e });
                             break;
 
                         default:

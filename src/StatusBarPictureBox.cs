@@ -416,7 +416,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
             try
             {
                 string sys = string.Empty;
-                string sys2 = string.Empty;
+                string idPart = string.Empty;
                 string ip = string.Empty;
 
                 string idFormatString = string.Empty;
@@ -457,15 +457,15 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                                 ip = _controllerIP;
                             }
 
-                            sys2 = " (" + ip + ")";
+                            idPart = " (" + ip + ")";
 
-                            idFormatString = _systemName + sys2;
+                            idFormatString = _systemName + idPart;
 
                             // See if SYSTEM(...IP) or SYSTEM A (SYSTEM B...) must be used
                             if (g.MeasureString(idFormatString, _font).Width > freeSpace)
                             {
                                 sys = _systemName;
-                                idFormatString = sys + sys2;
+                                idFormatString = sys + idPart;
 
                                 while (g.MeasureString(idFormatString, _font).Width > freeSpace)
                                 {
@@ -475,16 +475,16 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                                     if (sys.Length > 14) // Avoid removing spaces in SYSTEM A... B
                                     {
                                         sys = sys.Substring(0, sys.Length - 1);
-                                        idFormatString = sys + ellipsis + sys2; // "SYSTEM.. (IP)"
+                                        idFormatString = sys + ellipsis + idPart; // "SYSTEM.. (IP)"
                                     }
                                     else
                                     {
                                         sys += ellipsis;
-                                        // From here on, sys2 holds the bare id without its
+                                        // From here on, idPart holds the bare id without its
                                         // parentheses, and they are added back when the string is
                                         // built.
-                                        sys2 = ip;
-                                        idFormatString = sys + " (" + sys2 + ")"; // "SYSTEM.. (IP)"
+                                        idPart = ip;
+                                        idFormatString = sys + " (" + idPart + ")"; // "SYSTEM.. (IP)"
 
                                         // See if SYSTEM A(...IP) or SYSTEM A (B / IP...) must be used
                                         SizeF sizef = g.MeasureString(idFormatString, _font);
@@ -493,11 +493,11 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                                             while (g.MeasureString(idFormatString, _font).Width > freeSpace)
                                             {
                                                 // There is no more space to show the system name and id, what is more important?
-                                                sys2 = sys2.Substring(0, sys2.Length - 1);
-                                                idFormatString = sys + " (" + sys2 + ")"; // "SYSTEM.. (ID...)"
+                                                idPart = idPart.Substring(0, idPart.Length - 1);
+                                                idFormatString = sys + " (" + idPart + ")"; // "SYSTEM.. (ID...)"
                                             }
                                             //  "SYSTEM.. (ID..)"
-                                            idFormatString = sys + " (" + sys2.Substring(0, sys2.Length - 2) + ellipsis + ")";
+                                            idFormatString = sys + " (" + idPart.Substring(0, idPart.Length - 2) + ellipsis + ")";
                                         }
                                         // Leaves the outer loop after the single fallback pass.
                                         // The result may then be wider than freeSpace.

@@ -69,9 +69,9 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 			{
 				ExceptionHelp.ReThrowException(this, "ShowMessage", generalException);
 			}
-			catch (Exception generalException)
+			catch (Exception ex)
 			{
-				ExceptionHelp.GenerateException(this, "ShowMessage", generalException);
+				ExceptionHelp.GenerateException(this, "ShowMessage", ex);
 			}
 		}
 
@@ -126,9 +126,9 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 			{
 				ExceptionHelp.ReThrowException(this, "ShowMessage", generalException);
 			}
-			catch (Exception generalException)
+			catch (Exception ex)
 			{
-				ExceptionHelp.GenerateException(this, "ShowMessage", generalException);
+				ExceptionHelp.GenerateException(this, "ShowMessage", ex);
 			}
 		}
 
@@ -156,9 +156,9 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 					base.Dispose(disposing);
 				}
 			}
-			catch (Exception generalException)
+			catch (Exception ex)
 			{
-				ExceptionHelp.HandleException(this, "Dispose", generalException);
+				ExceptionHelp.HandleException(this, "Dispose", ex);
 			}
 		}
 
@@ -195,7 +195,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 
 				// Captured before the parent is resized and moved, so the embedded panel can line
 				// up with where this dialog sat on screen.
-				int parentTop = this.Top;
+				int dialogTop = this.Top;
 
 				this.Parent.Width = 640;
 				this.Parent.Height = 390;
@@ -205,7 +205,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 				this.Height = this.Parent.Height;
 
 				DRAVEVIO.Robotics.Tps.Controls.TpsQuickSetBase.TpsQuickBarInfo quickBarInfo = new DRAVEVIO.Robotics.Tps.Controls.TpsQuickSetBase.TpsQuickBarInfo(
-					this.Height / 2, 605, parentTop + 3, 384);
+					this.Height / 2, 605, dialogTop + 3, 384);
 
 				_keylessModeSwitchDlg = new TpsKeyLessModeSwitchForm(_dclController, TCL.TpsQuickFormModes.Default, quickBarInfo);
 				this.Controls.Add(_keylessModeSwitchDlg);
@@ -230,9 +230,9 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 					ShowKeylessModeSwitchDialog();
 				}
 			}
-			catch (Exception generalException)
+			catch (Exception ex)
 			{
-				ExceptionHelp.HandleException(this, "OnSwitchClick", generalException);
+				ExceptionHelp.HandleException(this, "OnSwitchClick", ex);
 			}
 		}
 
