@@ -341,7 +341,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls {
 									EventMessage evtMsg = buildErrors[0];
 									if (evtMsg != null) {
 										evtMsg.Id = string.Empty;
-										evtMsg.Description = ((EventMessage)buildErrors[0]).Description+"\n"+_tpsRM.GetString("COMMON_TXT_USERERRORINFO");
+										evtMsg.Description = buildErrors[0].Description+"\n"+_tpsRM.GetString("COMMON_TXT_USERERRORINFO");
 										evtMsg.Title = string.Format(_tpsRM.GetString("COMMON_TXT_USERERRORTITLERAPID"), buildErrors[0].Task, buildErrors[0].Module, buildErrors[0].Line);
 										_tpsCtrlEventLog.Visible = false;
 										_tpsCtrlEventMessage.Visible = true;
@@ -367,10 +367,9 @@ namespace DRAVEVIO.Robotics.Tps.Controls {
 				//Only update UI if UI is active
 				if (TpsCtrlStatusBar.Active)
 				{
-					EventHandler handler = new EventHandler(NewMessage_Received_UIThread);
 					// Invoke blocks the raising thread until the UI thread has handled the
 					// message, and it throws if the window handle does not exist yet.
-					base.Invoke(handler, new object[] { sender, e });
+					base.Invoke(new EventHandler(NewMessage_Received_UIThread), new object[] { sender, e });
 				}
 			} catch (Exception ex) {
 				ExceptionHelp.GenerateException(this, "NewMessage_Received", ex);

@@ -99,8 +99,8 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 
 		//right click menu items
 		private MenuItem                        _cmdBarMenuItem				= null;
-		private MenuItem                        _cmdBarMenuItem1            = null;
-		private MenuItem                        _cmdBarMenuItem2            = null;
+		private MenuItem                        _miDeleteLog                = null;
+		private MenuItem                        _miDeleteAllLogs            = null;
 		private GTPUSaveFileDialog				_saveFileDialog				= null;
 		private ListView						_listView					= null;
 		private System.Windows.Forms.Label		_helpLabel;
@@ -155,11 +155,11 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 				_helpLabel.Text							= _tpsRM.GetString("STBEVT_TXT_INFO");
 				_listView.View	 = View.Details;
 				Image img;
-				img = (Image)(_tpsRM.GetImage("tpu-error16.png"));
+				img = _tpsRM.GetImage("tpu-error16.png");
 				_imageList.Images.Add(img);
-				img = (Image)(_tpsRM.GetImage("tpu-waringSign16.png"));
+				img = _tpsRM.GetImage("tpu-waringSign16.png");
 				_imageList.Images.Add(img);
-				img = (Image)(_tpsRM.GetImage("tpu-information16.png"));
+				img = _tpsRM.GetImage("tpu-information16.png");
 				_imageList.Images.Add(img);
 				_listView.SmallImageList = _imageList;
 				_domains								= EventLog.GetEnabledDomains();
@@ -211,24 +211,24 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 				_grantCLEAR = _dclController.CheckUASRights("UAS_EVENTLOG_CLEAR");
 				_uasViewLevel = _tpsFPSystemSettings.GetProperty("UASViewLevel", "level");
 
-				_cmdBarMenuItem1			= new MenuItem();
-				_cmdBarMenuItem2			= new MenuItem();
+				_miDeleteLog			= new MenuItem();
+				_miDeleteAllLogs			= new MenuItem();
 
 				// A null grant is handled as lacking the clear right. The delete items then only
 				// show an access-denied message and appear only in the power-user view.
 				if (_grantCLEAR == null)
 				{
-					_cmdBarMenuItem1.Text = _tpsRM.GetString("STBEVT_TXT_DELETELOG");
-					_cmdBarMenuItem1.Click += new EventHandler(this.uas_log);
+					_miDeleteLog.Text = _tpsRM.GetString("STBEVT_TXT_DELETELOG");
+					_miDeleteLog.Click += new EventHandler(this.uas_log);
 
-					_cmdBarMenuItem2.Text = _tpsRM.GetString("STBEVT_TXT_DELETEALLLOGS");
-					_cmdBarMenuItem2.Click += new EventHandler(this.uas_log);
+					_miDeleteAllLogs.Text = _tpsRM.GetString("STBEVT_TXT_DELETEALLLOGS");
+					_miDeleteAllLogs.Click += new EventHandler(this.uas_log);
 
 					//If the userview is power user, new menu item will be added their.
 					if(_uasViewLevel.Equals(UASViewLevelTypes.Powerview.ToString() ) )
 					{
-						_miDelete.MenuItems.Add(_cmdBarMenuItem1);
-						_miDelete.MenuItems.Add(_cmdBarMenuItem2);
+						_miDelete.MenuItems.Add(_miDeleteLog);
+						_miDelete.MenuItems.Add(_miDeleteAllLogs);
 						_miDelete.Text       = _tpsRM.GetString("STBEVT_TXT_DELETE");
 						// Deleting is disabled while the controller is in Init mode; the
 						// mode-change handler keeps this up to date.
@@ -242,12 +242,12 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 				}
 				else
 				{
-					_cmdBarMenuItem1.Text       = _tpsRM.GetString("STBEVT_TXT_DELETELOG");
-					_cmdBarMenuItem1.Click += new EventHandler(this.Delete_log);
-					_miDelete.MenuItems.Add(_cmdBarMenuItem1);
-					_cmdBarMenuItem2.Text       = _tpsRM.GetString("STBEVT_TXT_DELETEALLLOGS");
-					_cmdBarMenuItem2.Click += new EventHandler(this.Delete_all_logs);
-					_miDelete.MenuItems.Add(_cmdBarMenuItem2);
+					_miDeleteLog.Text       = _tpsRM.GetString("STBEVT_TXT_DELETELOG");
+					_miDeleteLog.Click += new EventHandler(this.Delete_log);
+					_miDelete.MenuItems.Add(_miDeleteLog);
+					_miDeleteAllLogs.Text       = _tpsRM.GetString("STBEVT_TXT_DELETEALLLOGS");
+					_miDeleteAllLogs.Click += new EventHandler(this.Delete_all_logs);
+					_miDelete.MenuItems.Add(_miDeleteAllLogs);
 					_miDelete.Text       = _tpsRM.GetString("STBEVT_TXT_DELETE");
 					_miDelete.Enabled    = ( _dclController.OperatingMode == Controller.OperatingModeType.Init ? false : true );
 				}
@@ -275,14 +275,14 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 					_uasViewLevel = _tpsFPSystemSettings.GetProperty("UASViewLevel", "level");
 					// Removed first so the two items are never added twice when this runs
 					// repeatedly.
-					_miDelete.MenuItems.Remove(_cmdBarMenuItem1);
-					_miDelete.MenuItems.Remove(_cmdBarMenuItem2);
+					_miDelete.MenuItems.Remove(_miDeleteLog);
+					_miDelete.MenuItems.Remove(_miDeleteAllLogs);
 
 					//If the userview is power user, new menu item will be added their.
 					if(_uasViewLevel.Equals(UASViewLevelTypes.Powerview.ToString() ) )
 					{
-						_miDelete.MenuItems.Add(_cmdBarMenuItem1);
-						_miDelete.MenuItems.Add(_cmdBarMenuItem2);
+						_miDelete.MenuItems.Add(_miDeleteLog);
+						_miDelete.MenuItems.Add(_miDeleteAllLogs);
 						_miDelete.Text       = _tpsRM.GetString("STBEVT_TXT_DELETE");
 						_miDelete.Enabled    = ( _dclController.OperatingMode == Controller.OperatingModeType.Init ? false : true );
 					}
@@ -1009,7 +1009,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 					{
 						// arguments that is missing in message derived from os/method will be printed "<arg1>", ... ,"<argN>"
 						string argErrCode = "<arg" + (i+1).ToString() + ">";
-						string argi = em.Arguments[i].ToString();
+						string argi = em.Arguments[i];
 						// Stops at the first placeholder such as "<arg2>", or at the first empty
 						// argument; later arguments are not written. Example output: {args: "a",
 						// "b"}.
@@ -1560,29 +1560,29 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 				}
 				string strTime;
 				strTime = _dclController.Time.ToString("yyMMdd");
-				string strName1 = "Elog_all" + strTime;
-				string strName2 = strName1;
+				string fileName = "Elog_all" + strTime;
+				string baseName = fileName;
 				int i = 0;
-				bool bOk = false;
+				bool fileExists = false;
 				FileSystem fs = null;
 				try
 				{
 					fs = new FileSystem();				
-					bOk = fs.FileInfoExist(_saveFileDialog.InitialDirectory, strName1 + ".txt");
+					fileExists = fs.FileInfoExist(_saveFileDialog.InitialDirectory, fileName + ".txt");
 					// Picks the first free name: Elog_allYYMMDD.txt, then _1, _2 and so on. If a
 					// lookup throws, it falls back to the base name.
-					while(bOk)
+					while(fileExists)
 					{
 						i++;
-						strName1 = string.Format("{0}_{1}",strName2, i.ToString());
-						bOk = fs.FileInfoExist(_saveFileDialog.InitialDirectory, strName1 + ".txt");
+						fileName = string.Format("{0}_{1}",baseName, i.ToString());
+						fileExists = fs.FileInfoExist(_saveFileDialog.InitialDirectory, fileName + ".txt");
 					}
-					strName1 += ".txt";
+					fileName += ".txt";
 				}
-				catch(Exception ex2)
+				catch(Exception ex)
 				{
-					strName1 = "Elog_all" + strTime + ".txt";
-					ExceptionHelp.HandleException(this, "_miSave_Click", ex2);
+					fileName = "Elog_all" + strTime + ".txt";
+					ExceptionHelp.HandleException(this, "_miSave_Click", ex);
 				}
 				finally
 				{
@@ -1591,7 +1591,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 						fs.Dispose();
 					}
 				}
-				_saveFileDialog.FileName = strName1;
+				_saveFileDialog.FileName = fileName;
 				_saveFileDialog.ShowMe(this._getTabControl ());
 			}
 			catch(GeneralException gex)

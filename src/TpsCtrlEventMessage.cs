@@ -197,13 +197,13 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 			{
 				ShowEvent(eventMessage, true);
 			}
-			catch (GeneralException ex1)
+			catch (GeneralException ge)
 			{
-				Dcl.ExceptionHelp.ReThrowException(this, "ShowEventWithAcknowledge", ex1);
+				Dcl.ExceptionHelp.ReThrowException(this, "ShowEventWithAcknowledge", ge);
 			}
-			catch( Exception ex2)
+			catch( Exception ex)
 			{
-				Dcl.ExceptionHelp.GenerateException(this, "ShowEventWithAcknowledge", ex2);
+				Dcl.ExceptionHelp.GenerateException(this, "ShowEventWithAcknowledge", ex);
 			}
 		}
 
@@ -213,13 +213,13 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 			{
 				ShowEvent(eventMessage, false);
 			}
-			catch (GeneralException ex1)
+			catch (GeneralException ge)
 			{
-				Dcl.ExceptionHelp.ReThrowException(this, "ShowEvent", ex1);
+				Dcl.ExceptionHelp.ReThrowException(this, "ShowEvent", ge);
 			}
-			catch( Exception ex2)
+			catch( Exception ex)
 			{
-				Dcl.ExceptionHelp.GenerateException(this, "ShowEvent", ex2);
+				Dcl.ExceptionHelp.GenerateException(this, "ShowEvent", ex);
 			}
 		}
 
@@ -328,13 +328,13 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 				IsAcknowledgeDialog = acknowledge;
 				Invalidate();
 			}
-			catch (GeneralException ex1)
+			catch (GeneralException ge)
 			{
-				Dcl.ExceptionHelp.ReThrowException(this, "ShowEvent", ex1);
+				Dcl.ExceptionHelp.ReThrowException(this, "ShowEvent", ge);
 			}
-			catch( Exception ex2)
+			catch( Exception ex)
 			{
-				Dcl.ExceptionHelp.GenerateException(this, "ShowEvent", ex2);
+				Dcl.ExceptionHelp.GenerateException(this, "ShowEvent", ex);
 			}
 		}
 
