@@ -102,11 +102,11 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 					}
 				}
 			}
-			catch (System.Exception e_0)
+			catch (System.Exception ex)
 			{
 				// A listener that throws is reported here instead of reaching the Tpx or Rapid
 				// event source.
-				ExceptionHelp.GenerateException(this, "OnRefreshData", e_0);
+				ExceptionHelp.GenerateException(this, "OnRefreshData", ex);
 			}
 		}
 

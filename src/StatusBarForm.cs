@@ -31,7 +31,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 			try
 			{
 				_isVisible = false;
-				_iTafUIEnableStates = (DRAVEVIO.Robotics.WinCore.TPAppFwk.Base.ITafUIEnableStates)(object)TpsCtrlStatusBar._itafSite;
+				_iTafUIEnableStates = (DRAVEVIO.Robotics.WinCore.TPAppFwk.Base.ITafUIEnableStates)TpsCtrlStatusBar._itafSite;
 				
 				Size = new Size(640, 390);
 

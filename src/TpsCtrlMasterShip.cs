@@ -30,16 +30,16 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 
         public class ManualModeRequestArgs : System.EventArgs 
         {
-            ManualModeRequestAnswer _request;
-            public ManualModeRequestArgs(ManualModeRequestAnswer ms)
+            ManualModeRequestAnswer _answer;
+            public ManualModeRequestArgs(ManualModeRequestAnswer answer)
             {
-                _request = ms;
+                _answer = answer;
             }
             public ManualModeRequestAnswer Answer
             {
                 get
                 {
-                    return _request;
+                    return _answer;
                 }
             }
         }
@@ -91,9 +91,9 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                 _messageIcon.Image = _tpsRM.GetImage("tpu-waringSign32.png");
                 this.Text = _tpsRM.GetString("STBINFO_TXT_MASTERSHIPTITLE");
             }
-            catch (GeneralException ex1)
+            catch (GeneralException ge)
             {
-                Dcl.ExceptionHelp.ReThrowException(this, "TpsCtrlMasterShip", ex1);
+                Dcl.ExceptionHelp.ReThrowException(this, "TpsCtrlMasterShip", ge);
             }
             catch (System.Exception ex)
             {
@@ -208,9 +208,9 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                 Text = _tpsRM.GetString("STBINFO_TXT_MASTERSHIPGRANTEDTITLE");
                 OnManualModeRequest(new ManualModeRequestArgs(ManualModeRequestAnswer.Grant));
             }
-      	    catch (GeneralException ex1)
+      	    catch (GeneralException ge)
             {
-                Dcl.ExceptionHelp.HandleException(this, "_btn_Grant_Click", ex1);
+                Dcl.ExceptionHelp.HandleException(this, "_btn_Grant_Click", ge);
             }
     		catch( Exception ex)
     		{

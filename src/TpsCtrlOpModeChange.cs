@@ -129,7 +129,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls {
 		/// </summary>
 		public TpsCtrlOpModeChange(Controller.OperatingModeType mode, ITafSite itafSite, AutoCondition[] autoconditions, ExecutionCycle execuctionCycle) {
 			try {
-				_itafSite = (ITafSite) itafSite;
+				_itafSite = itafSite;
 
 				_dclController = new Controller();
 				_tpsRM = new TpsResourceManager();
