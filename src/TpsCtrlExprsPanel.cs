@@ -65,8 +65,8 @@ namespace DRAVEVIO.Robotics.Tps.Controls
         internal TpsCtrlExprsPanel()
         {
             this._tpsRM = new TpsResourceManager();
-            _tpxFont = new System.Drawing.Font("Courier New", (float)12, System.Drawing.FontStyle.Bold);
-            _tpxFontHeader = new System.Drawing.Font("Courier New", (float)14, System.Drawing.FontStyle.Bold);
+            _tpxFont = new System.Drawing.Font("Courier New", 12F, System.Drawing.FontStyle.Bold);
+            _tpxFontHeader = new System.Drawing.Font("Courier New", 14F, System.Drawing.FontStyle.Bold);
 
             this.InitializeComponent();
 
@@ -92,8 +92,8 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                     _locY = 0;
                     if (!String.IsNullOrEmpty(e.InputArgs))
                     {
-                        args = new ArgsInfo(((TpxEventArgs)e)._inputArgs);
-                        this.InitializeText(args, ((TpxEventArgs)e).InstructionName);
+                        args = new ArgsInfo(e._inputArgs);
+                        this.InitializeText(args, e.InstructionName);
                         // Rows built from the message arguments are disabled. The flag is turned
                         // back on before the expression rows are built, so only those rows respond
                         // to activation.
@@ -103,8 +103,8 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 
                     if (!String.IsNullOrEmpty(e.InputExpr))
                     {
-                        _path = ((TpxEventArgs)e).Path;
-                        _taskName = ((TpxEventArgs)e).TaskName;
+                        _path = e.Path;
+                        _taskName = e.TaskName;
                         Expression expression = new Expression(null, e.InputExpr);
                         _eventsReg = true;
                         // A top-level value of "1" means the whole condition is met, so no operand
@@ -343,7 +343,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                             {
                                 if (expr.Operands[0] is Operand)
                                 {
-                                    string operands1 = this.GetOperands(expr);
+                                    string operandsText = this.GetOperands(expr);
                                     TpsCtrlInfoTreeListViewItem item = null;
                                     // If the row at _expLineStart is an operator row, it is
                                     // skipped so the value lands on the operand row after it. If
@@ -356,11 +356,11 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                                     }
                                     item = new TpsCtrlInfoTreeListViewItem(string.Empty);
                                     item.Tag = this._expLineStart;
-                                    item.Text = expr.Value + "," + operands1;
+                                    item.Text = expr.Value + "," + operandsText;
                                     // Add throws on a duplicate key. UpdateUIElements clears this
                                     // dictionary before each expanded row for that reason.
                                     this._dictLatestElementsValue.Add(this._expLineStart, item);
-                                    string[] texts = operands1.Split('=');
+                                    string[] texts = operandsText.Split('=');
                                     this._preText = texts[0];
                                     // Every comparison takes one row in the master store; an "and"
                                     // separator takes none and an or/xor separator is stepped over
@@ -401,7 +401,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
             {
                 for (int i = 0; i < operands.Count; i++)
                 {
-                    string operands1 = string.Empty;
+                    string operandsText = string.Empty;
                     string attribText = string.Empty;
                     string val = string.Empty;
                     bool isLastElement = ((operands.Count-1) == i) ? true : false;
@@ -413,15 +413,15 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                         {
                             if (expr.Operands[0] is Operand)
                             {
-                                Operand operand1 = expr.Operands[0] as Operand;
+                                Operand leftOperand = expr.Operands[0] as Operand;
                                 this._isBelongToTask = false;
-                                if (IsCyclicBoolOrCrossConnection(operand1))
+                                if (IsCyclicBoolOrCrossConnection(leftOperand))
                                 {
-                                    this.DisplayCyclicBool(expr, operand1);
+                                    this.DisplayCyclicBool(expr, leftOperand);
                                 }
                                 else
                                 {
-                                    operands1 = this.GetOperands(expr);
+                                    operandsText = this.GetOperands(expr);
                                     val = expr.Value;
                                 }
                                 attribText = expr.Parent.Operator;
@@ -433,9 +433,9 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                             bool isEval = false;
                             if (EvaluateExpression(expr))
                             {
-                                operands1 = string.Format("<{0}> = 1", this._tpsRM.GetString("VIEWOPWND_TXT_WAITX_EXPRESSION"));
-                                DisplayExpression(operands1, isExpr, false, false, this._exprNo, "0", Color.Green);
-                                operands1 = string.Empty;
+                                operandsText = string.Format("<{0}> = 1", this._tpsRM.GetString("VIEWOPWND_TXT_WAITX_EXPRESSION"));
+                                DisplayExpression(operandsText, isExpr, false, false, this._exprNo, "0", Color.Green);
+                                operandsText = string.Empty;
                                 isEval = true;
 
                                 // An or/xor under an and gets its own "<Expression> = 1" header
@@ -463,17 +463,17 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                     }
                     else if (operand is Operand)
                     {
-                        Operand operand1 = operand as Operand;
+                        Operand bareOperand = operand as Operand;
                         this._isBelongToTask = false;
-                        if (IsCyclicBoolOrCrossConnection(operand1))
+                        if (IsCyclicBoolOrCrossConnection(bareOperand))
                         {
                             // A signal or boolean operand that has a linked expression on the
                             // controller is shown by name first. Its definition is then shown
                             // below it, one level deeper.
-                            Expression innerExpr = this.GetCyclinBoolExpr(operand1.Text);
+                            Expression innerExpr = this.GetCyclinBoolExpr(bareOperand.Text);
                             if (innerExpr != null)
                             {
-                                this.DisplayExpression(operand1.Text, isExpr, false, false, this._exprNo, "0", Color.Green);
+                                this.DisplayExpression(bareOperand.Text, isExpr, false, false, this._exprNo, "0", Color.Green);
                                 if (innerExpr.OperatorType == OperatorType.Conditional)
                                 {
                                     this.DisplayExpression(this.GetOperands(innerExpr), false, false, true, this._exprNo,
@@ -493,7 +493,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                         }
                         else
                         {
-                            operands1 = operand1.Text;
+                            operandsText = bareOperand.Text;
                         }
                     }
                     bool alone = true;
@@ -501,11 +501,11 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                     // separator row after it.
                     if (attribText == "not")
                     {
-                        operands1 = "!" + operands1;
+                        operandsText = "!" + operandsText;
                         alone = false;
                     }
 
-                    this.DisplayExpression(operands1, false, false, isExpr, this._exprNo, val, Color.Green);
+                    this.DisplayExpression(operandsText, false, false, isExpr, this._exprNo, val, Color.Green);
                     // A separator row is drawn between siblings, not after the last one.
                     if (alone && !isLastElement)
                     {
@@ -797,7 +797,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                 item.IsOperator = isOperator;
                 if (isExpr)
                 {
-                    item.ImageIndex = 0;
+                    item.ImageIndex = (int)TpsCtrlInfoTreeList.ImageIndexes.plusImage;
                     item.Text = text;
                 }
                 else if (isOperator)
@@ -1075,12 +1075,12 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                                             if (Convert.ToInt32(colapseItem.Value.Tag) == Convert.ToInt32(_tpsTreeList.Items[i].Tag))
                                             {
                                                 TpsCtrlInfoTreeListViewItem itemList = null;
-                                                // ImageIndex 1 is the minus image, meaning the row
-                                                // is expanded. Its first child row is hidden and
-                                                // removed before the row itself. The child is
+                                                // The minus image means the row is expanded. Its
+                                                // first child row is hidden and removed before the
+                                                // row itself. The child is
                                                 // removed first so that index i still points to the
                                                 // parent.
-                                                if (_tpsTreeList.Items[i].ImageIndex == 1)
+                                                if (_tpsTreeList.Items[i].ImageIndex == (int)TpsCtrlInfoTreeList.ImageIndexes.minusImage)
                                                 {
                                                     itemList = (TpsCtrlInfoTreeListViewItem)_tpsTreeList.Items[i + 1];
                                                     itemList.IsValidToShow = boolVal;
@@ -1113,9 +1113,9 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 
                                                 if (colapseItem.Value.Tag == _tpsTreeList.Items[i].Tag)
                                                 {
-                                                    TpsCtrlInfoTreeListViewItem item1 = (TpsCtrlInfoTreeListViewItem)_tpsTreeList.Items[i];
-                                                    item1.IsValidToShow = (latestElements[0] == "1") ? false : true;
-                                                    _tpsTreeList.EditTreeListItem(item1);
+                                                    TpsCtrlInfoTreeListViewItem row = (TpsCtrlInfoTreeListViewItem)_tpsTreeList.Items[i];
+                                                    row.IsValidToShow = (latestElements[0] == "1") ? false : true;
+                                                    _tpsTreeList.EditTreeListItem(row);
                                                     isResumed = true;
                                                     break;
                                                 }
@@ -1164,16 +1164,16 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                             this._expLineStart = Convert.ToInt32(collapsedItem.Tag) + 1;
                             // A top-level linked expression with value "0" is not met. Its first
                             // child row is forced visible so that an expansion shows at least that
-                            // line. If that key is missing, item1 is null.
+                            // line. If that key is missing, firstChild is null.
                             if (rootExpr != null && rootExpr.Parent == null && rootExpr.Value == "0")
                             {
-                                TpsCtrlInfoTreeListViewItem item1 = null;
-                                this._listOfMerkerItems.TryGetValue(this._expLineStart, out item1);
-                                if (!item1.IsValidToShow)
+                                TpsCtrlInfoTreeListViewItem firstChild = null;
+                                this._listOfMerkerItems.TryGetValue(this._expLineStart, out firstChild);
+                                if (!firstChild.IsValidToShow)
                                 {
-                                    item1.IsValidToShow = true;
+                                    firstChild.IsValidToShow = true;
                                 }
-                                this._listOfMerkerItems[this._expLineStart] = item1;
+                                this._listOfMerkerItems[this._expLineStart] = firstChild;
                                 isAdded = true;
                             }
                             this.ExpandItem(collapsedItem, isAdded);
@@ -1216,7 +1216,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                             List<TpsCtrlInfoTreeListViewItem> itemList = this._tpsTreeList.GetChildDetails(this._listOfMerkerItems, expandItem);
                             if (itemList.Count > 0)
                             {
-                                _tpsTreeList.Items[i].ImageIndex = 1;
+                                _tpsTreeList.Items[i].ImageIndex = (int)TpsCtrlInfoTreeList.ImageIndexes.minusImage;
                                 // Collapse and then expand, so that rows refreshed in the master
                                 // store replace the stale ones under this parent.
                                 this._tpsTreeList.Collapse((TpsCtrlInfoTreeListViewItem)_tpsTreeList.Items[i], i);
@@ -1234,7 +1234,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                             // UpdateUIElements has just made one child visible.
                             if ((!item.IsOperator && itemList.Count > 0) || isSingalExpr)
                             {
-                                _tpsTreeList.Items[i].ImageIndex = 1;
+                                _tpsTreeList.Items[i].ImageIndex = (int)TpsCtrlInfoTreeList.ImageIndexes.minusImage;
                                 this._tpsTreeList.Collapse((TpsCtrlInfoTreeListViewItem)_tpsTreeList.Items[i], i);
                                 this._tpsTreeList.Expand((TpsCtrlInfoTreeListViewItem)_tpsTreeList.Items[i], i);
                             }
@@ -1254,21 +1254,21 @@ namespace DRAVEVIO.Robotics.Tps.Controls
         {
             try
             {
-                TpsCtrlInfoTreeListViewItem item1 = null;
-                this._listOfMerkerItems.TryGetValue(key, out item1);
-                item1.IsValidToShow = isValidToShow;
-                this._listOfMerkerItems[key] = item1;
+                TpsCtrlInfoTreeListViewItem storedItem = null;
+                this._listOfMerkerItems.TryGetValue(key, out storedItem);
+                storedItem.IsValidToShow = isValidToShow;
+                this._listOfMerkerItems[key] = storedItem;
 
                 // The row at key+1 belongs to an expanded row (minus image), so it gets the same
                 // visibility as its parent.
-                if (item1.ImageIndex == 1)
+                if (storedItem.ImageIndex == (int)TpsCtrlInfoTreeList.ImageIndexes.minusImage)
                 {
-                    this._listOfMerkerItems.TryGetValue(key + 1 , out item1);
-                    item1.IsValidToShow = isValidToShow;
-                    this._listOfMerkerItems[key + 1] = item1;
+                    this._listOfMerkerItems.TryGetValue(key + 1 , out storedItem);
+                    storedItem.IsValidToShow = isValidToShow;
+                    this._listOfMerkerItems[key + 1] = storedItem;
                 }
 
-                expandItem.ImageIndex = 1;
+                expandItem.ImageIndex = (int)TpsCtrlInfoTreeList.ImageIndexes.minusImage;
                 // SelectedIndex was recorded by UpdateUIElements when the scan reached this row,
                 // and is used as the insertion point.
                 this._tpsTreeList.Collapse(expandItem, expandItem.SelectedIndex);
@@ -2208,7 +2208,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                     // returned, and grandchildren wait for their own expansion.
                     for (int index = upperBound + 1; index <= this._listOfMerkerItems.Count; index++)
                     {
-                        if (Convert.ToInt32(this._listOfMerkerItems[index].Level) <= currentLevel)
+                        if (this._listOfMerkerItems[index].Level <= currentLevel)
                         {
                             break;
                         }
@@ -2216,7 +2216,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                         {
                             item = new TpsCtrlInfoTreeListViewItem(this._listOfMerkerItems[index].Text);
                             item = this._listOfMerkerItems[index];
-                            if (Convert.ToInt32(this._listOfMerkerItems[index].Level) == currentLevel + 1)
+                            if (this._listOfMerkerItems[index].Level == currentLevel + 1)
                             {
                                 itemList.Add(item);
                             }
@@ -2287,18 +2287,18 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                 }
             }
 
-            internal int ExpandItems(TpsCtrlInfoTreeListViewItem selectedItems, int selectedIndex)
+            internal int ExpandItems(TpsCtrlInfoTreeListViewItem selectedItem, int selectedIndex)
             {
                 int count = 0;
                 try
                 {
-                    selectedItems.IsNewImage = true;
-                    List<TpsCtrlInfoTreeListViewItem> itemList = GetChildDetails(_listOfMerkerItems, selectedItems);
+                    selectedItem.IsNewImage = true;
+                    List<TpsCtrlInfoTreeListViewItem> itemList = GetChildDetails(_listOfMerkerItems, selectedItem);
                     for(int index = 0; index < itemList.Count; index++)
                     {
                         if(itemList[index].IsValidToShow)
                         {
-                            this.InsertTreeListItem(selectedItems.Level, itemList[index].Text.Trim(),
+                            this.InsertTreeListItem(selectedItem.Level, itemList[index].Text.Trim(),
                                 itemList[index].ImageIndex, " MerkerItems", itemList[index].Tag, count, selectedIndex, itemList[index].IsOperator);
                             count++;
                         }
