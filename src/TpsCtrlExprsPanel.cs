@@ -194,14 +194,14 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                 }
 
                 string[] msgArray = null;
-                string msgsArray = args.Message;
-                if (!String.IsNullOrEmpty(msgsArray))
+                string message = args.Message;
+                if (!String.IsNullOrEmpty(message))
                 {
                     // Text with explicit line breaks is used exactly as given, with no width limit
                     // applied.
-                    if (msgsArray.IndexOf('\n') > -1)
+                    if (message.IndexOf('\n') > -1)
                     {
-                        msgArray = msgsArray.Split('\n');                        
+                        msgArray = message.Split('\n');                        
                     }
                     else
                     {
@@ -213,7 +213,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                         // right. Each space counts as one character.
                         int lineLength = (isIconImage == true) ? 35 : 52;
 
-                        string[] messages = msgsArray.Split(' ');
+                        string[] messages = message.Split(' ');
 
                         foreach (string msg in messages)
                         {
