@@ -1077,9 +1077,8 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                                                 TpsCtrlInfoTreeListViewItem itemList = null;
                                                 // The minus image means the row is expanded. Its
                                                 // first child row is hidden and removed before the
-                                                // row itself. The child is
-                                                // removed first so that index i still points to the
-                                                // parent.
+                                                // row itself. The child is removed first so that
+                                                // index i still points to the parent.
                                                 if (_tpsTreeList.Items[i].ImageIndex == (int)TpsCtrlInfoTreeList.ImageIndexes.minusImage)
                                                 {
                                                     itemList = (TpsCtrlInfoTreeListViewItem)_tpsTreeList.Items[i + 1];
